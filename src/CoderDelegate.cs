@@ -1,0 +1,3 @@
+namespace Beldavia{
+	public delegate string CoderDelegate(string value);
+}

@@ -1,0 +1,3 @@
+namespace Beldavia.Event{
+	public delegate void MessageEventHandler(object sender, MessageEventArgs e);
+}

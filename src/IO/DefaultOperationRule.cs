@@ -1,0 +1,7 @@
+namespace Beldavia.IO{
+	public enum DefaultOperationRule{
+		Ask,
+		All,
+		None
+	}
+}

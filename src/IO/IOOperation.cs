@@ -1,0 +1,6 @@
+namespace Beldavia.IO{
+	public enum IOOperation{
+		Copy,
+		Delete
+	}
+}

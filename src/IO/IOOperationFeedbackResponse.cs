@@ -1,0 +1,10 @@
+namespace Beldavia.IO{
+	public enum IOOperationFeedbackResponse{
+		Yes,
+		Retry,
+		Abort,
+		All,
+		No,
+		None
+	}
+}

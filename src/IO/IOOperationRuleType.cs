@@ -1,0 +1,10 @@
+namespace Beldavia.IO{
+	public enum IOOperationRuleType{
+		TargetExists,
+		TargetIsReadOnly,
+		TargetGivesAccessDenied,
+		Error,
+		TargetIsSystemFile,
+		DirectoryContainsFiles
+	}
+}

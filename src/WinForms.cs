@@ -1,0 +1,31 @@
+using System;
+using System.Windows.Forms;
+using System.Windows.Forms.Layout;
+
+using Beldavia.Collections;
+using Beldavia.Collections.Generic;
+using Beldavia.Collections.Specialized;
+using Beldavia.Reflection;
+using Beldavia.Data;
+using Beldavia.UnderSpire.OLE;
+using Beldavia.Validation;
+
+namespace Beldavia{
+	#region Enum SystemSettingTypes
+	public enum SystemSettingTypes{		
+		String = 1,
+		Boolean = 2,
+		Integer = 3,
+		Decimal = 4
+	}
+	#endregion
+
+	#region Enum CharacterCaseModes
+	public enum CharacterCaseModes{
+		None,
+		Upper,
+		Lower,
+		Mixed
+	}
+	#endregion
+}

@@ -1,0 +1,8 @@
+namespace Beldavia.Windows.Forms
+{
+	public enum ColorPickerToolbarButtonTypes
+	{
+		Text = 0,
+		Background = 1
+	}
+}

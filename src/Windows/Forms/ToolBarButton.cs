@@ -1,0 +1,4 @@
+namespace Beldavia.Windows.Forms
+{
+	public delegate void ToolBarButtonClickEventHandler(object sender, ToolBarButtonClickEventArgs e);
+}
