@@ -7,8 +7,6 @@ using Beldavia.Collections.Generic;
 using Beldavia.Collections.Specialized;
 using Beldavia.Reflection;
 using Beldavia.Data;
-using Beldavia.UnderSpire.OLE;
-using Beldavia.Validation;
 
 namespace Beldavia{
 	#region Enum SystemSettingTypes

@@ -8,7 +8,6 @@ using System.Text;
 using System.Data.Common;
 using System.Data.OleDb;
 
-using Beldavia.Core.Common;
 
 
 

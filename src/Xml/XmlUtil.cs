@@ -861,7 +861,7 @@ namespace Beldavia.Xml
 				{
 					// Parsed on the first read and cached; parsing gives First or Last, so later
 					// reads reuse the field.
-					if (_elementInsertPosition == ElementInsertPosition.Unknown)
+					if (_elementInsertPosition == ElementInsertPosition.NotParsed)
 						_elementInsertPosition = XmlUtil.ParseElementInsertPosition(XmlUtil.GetAttributeValue(Node, XML_ATTRIBUTE_ELEMENT_INSERT_POSITION));
 					return _elementInsertPosition;
 				}

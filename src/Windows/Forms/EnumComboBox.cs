@@ -71,7 +71,7 @@ namespace Beldavia.Windows.Forms
 							"Cannot calculate DefaultNullValue, EnumType is null");
 
 					EnumDefaultNullValueAttribute attr = 
-						eType.GetAttribute<EnumDefaultNullValueAttribute>();
+						ReflectionUtil.GetAttribute<EnumDefaultNullValueAttribute>(eType);
 
 					if (attr == null)
 						throw new ArgumentNullException(string.Format(

@@ -118,7 +118,7 @@ namespace Beldavia.Xml.Serialization
 		public bool EnsureInCache(object o, out int id)
 		{
 			if (!_forSerialization)
-				throw new ApplicationException(Resources.ThisCacheIsOnlyIntendedForDeserialziation);
+				throw new ApplicationException(Properties.Resources.ThisCacheIsOnlyIntendedForDeserialziation);
 
 			id = 0;
 
@@ -147,7 +147,7 @@ namespace Beldavia.Xml.Serialization
 		public int GetId(object o)
 		{
 			if (!_forSerialization)
-				throw new ApplicationException(Resources.ThisCacheIsOnlyIntendedForSerialization);
+				throw new ApplicationException(Properties.Resources.ThisCacheIsOnlyIntendedForSerialization);
 
 			object oid = _cachedObjects[o];
 			if (oid == null)

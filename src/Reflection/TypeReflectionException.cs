@@ -1,0 +1,23 @@
+using System;
+
+namespace Beldavia.Reflection
+{
+	/// <summary>
+	/// Thrown when a type does not offer the member that reflection looks for.
+	/// </summary>
+	public class TypeReflectionException : ApplicationException
+	{
+		private Type _type;
+
+		public TypeReflectionException(Type type, string format, params object[] args)
+			: base(string.Format(format, args))
+		{
+			_type = type;
+		}
+
+		public Type Type
+		{
+			get { return _type; }
+		}
+	}
+}
