@@ -25,7 +25,7 @@ namespace Beldavia {
 			IEnumerator enumB = b.GetEnumerator();
 
 			while(enumA.MoveNext() && enumB.MoveNext())
-				if (enumA.Current != enumB.Current)
+				if (!ArrayComparer.Compare(enumA.Current, enumB.Current))
 					return false;
 
 			return true;

@@ -59,7 +59,7 @@ namespace Beldavia{
 			}
 			string val = builder.ToString();
 			if (!IsValidValue(val, notValidValues))
-				builder.Remove(0,length);
+				return GetRandomLetterAndDigitString(length, notValidValues);
  
 			return val;
 		}
@@ -74,7 +74,7 @@ namespace Beldavia{
 			char ch;
 			// look for A-Z and a-z and 0-9
 			do{
-				int i = r.Next(49,122);
+				int i = r.Next(48,123);
 				ch = (char)i;
 			}while(!Char.IsLetterOrDigit(ch));
 			return ch;
@@ -268,7 +268,7 @@ namespace Beldavia{
 		}
 
 		public static Color GetRandomColor(){
-			return Color.FromArgb(RandomUtil.r.Next(0,0xff),RandomUtil.r.Next(0,0xff),RandomUtil.r.Next(0,0xff));
+			return Color.FromArgb(RandomUtil.r.Next(0,0x100),RandomUtil.r.Next(0,0x100),RandomUtil.r.Next(0,0x100));
 		}
 
 		private static void InstanceArrayItems(Array array, Type type, int[] indices){

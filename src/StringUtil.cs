@@ -196,9 +196,7 @@ namespace Beldavia
 					delimiterPattern.Append("|");
 				}
 
-				// Regex Pattern Escape Sequence Fix.
-				string escapedDelimiter = Regex.Replace(delimiter, @"\\", @"\\");
-				escapedDelimiter = Regex.Replace(escapedDelimiter, @"([\(\)])", @"\$1");
+				string escapedDelimiter = Regex.Escape(delimiter);
 
 				// Non-Catpure (speed optimization).
 				delimiterPattern.Append("(?:" + escapedDelimiter + ")");
@@ -416,7 +414,7 @@ namespace Beldavia
 			StringBuilder hashChars = new StringBuilder();
 			for (int i = 0; i < bytes.Length && i < maxCharacters; i++)
 			{
-				hashChars.AppendFormat("{0:x}", bytes[i]);
+				hashChars.AppendFormat("{0:x2}", bytes[i]);
 			}
 
 			return hashChars.ToString();

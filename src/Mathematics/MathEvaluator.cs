@@ -75,7 +75,7 @@ namespace Beldavia.Mathematics
 			{
 				if (l[i] is char)
 				{
-					if (lastOperator != null)
+					if (lastOperator != null || i == 0)
 					{
 						if (l.Count > i + 1)
 						{
@@ -90,7 +90,7 @@ namespace Beldavia.Mathematics
 								}
 								else
 								{
-									string doubleOperator = lastOperator.ToString() + l[i].ToString();
+									string doubleOperator = lastOperator + l[i].ToString();
 									switch (doubleOperator)
 									{
 										case "==":
@@ -135,14 +135,14 @@ namespace Beldavia.Mathematics
 			// do multiplication and division first
 			for (int i = 1; i < l.Count; i += 2)
 			{
-				if ((char)l[i] == '*')
+				if (l[i].Equals('*'))
 				{
 					l[i - 1] = (double)l[i - 1] * (double)l[i + 1];
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((char)l[i] == '/')
+				else if (l[i].Equals('/'))
 				{
 					l[i - 1] = (double)l[i - 1] / (double)l[i + 1];
 					l.RemoveAt(i + 1);
@@ -154,14 +154,14 @@ namespace Beldavia.Mathematics
 			// then do addition and subtraction
 			for (int i = 1; i < l.Count; i += 2)
 			{
-				if ((char)l[i] == '+')
+				if (l[i].Equals('+'))
 				{
 					l[i - 1] = (double)l[i - 1] + (double)l[i + 1];
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((char)l[i] == '-')
+				else if (l[i].Equals('-'))
 				{
 					l[i - 1] = (double)l[i - 1] - (double)l[i + 1];
 					l.RemoveAt(i + 1);
@@ -173,44 +173,44 @@ namespace Beldavia.Mathematics
 			//then do Conditional operators
 			for (int i = 1; i < l.Count; i += 2)
 			{
-				if ((string)l[i] == "==")
+				if (l[i].Equals("=="))
 				{
-					l[i - 1] = (((double)l[i - 1] == (double)l[i + 1]) ? 1 : 0);
+					l[i - 1] = (((double)l[i - 1] == (double)l[i + 1]) ? 1d : 0d);
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((string)l[i] == "<=")
+				else if (l[i].Equals("<="))
 				{
-					l[i - 1] = (((double)l[i - 1] <= (double)l[i + 1]) ? 1 : 0);
+					l[i - 1] = (((double)l[i - 1] <= (double)l[i + 1]) ? 1d : 0d);
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((string)l[i] == ">=")
+				else if (l[i].Equals(">="))
 				{
-					l[i - 1] = (((double)l[i - 1] >= (double)l[i + 1]) ? 1 : 0);
+					l[i - 1] = (((double)l[i - 1] >= (double)l[i + 1]) ? 1d : 0d);
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((string)l[i] == "!=")
+				else if (l[i].Equals("!="))
 				{
-					l[i - 1] = (((double)l[i - 1] == (double)l[i + 1]) ? 0 : 1);
+					l[i - 1] = (((double)l[i - 1] == (double)l[i + 1]) ? 0d : 1d);
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((char)l[i] == '<')
+				else if (l[i].Equals('<'))
 				{
-					l[i - 1] = (((double)l[i - 1] < (double)l[i + 1]) ? 1 : 0);
+					l[i - 1] = (((double)l[i - 1] < (double)l[i + 1]) ? 1d : 0d);
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
 				}
-				else if ((char)l[i] == '>')
+				else if (l[i].Equals('>'))
 				{
-					l[i - 1] = (((double)l[i - 1] > (double)l[i + 1]) ? 1 : 0);
+					l[i - 1] = (((double)l[i - 1] > (double)l[i + 1]) ? 1d : 0d);
 					l.RemoveAt(i + 1);
 					l.RemoveAt(i);
 					i -= 2;
@@ -228,6 +228,10 @@ namespace Beldavia.Mathematics
 				case '/':
 				case '+':
 				case '-':
+				case '<':
+				case '>':
+				case '=':
+				case '!':
 					return true;
 				default:
 					return false;
