@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Beldavia.Text;
 using System.Windows.Forms;
@@ -14,7 +15,7 @@ namespace Beldavia.Drawing
 			#region example
 			// parse a string like "Arial,11" or "FontName, 11, Bold, Italic" into a Font instance
 			#endregion
-			Match m1 = Regex.Match(fontDescription, "([^,]+)\\s*(?:,\\s*(\\d+))?\\s*(?:,?(.*))");
+			Match m1 = Regex.Match(fontDescription, "([^,]+)\\s*(?:,\\s*(\\d+(?:\\.\\d+)?))?\\s*(?:,?(.*))");
 			if (m1.Success)
 			{
 				string fontFamily = m1.Groups[1].Value; //"Arial"
@@ -24,7 +25,7 @@ namespace Beldavia.Drawing
 					string fontSizeString = m1.Groups[2].Value;
 					if (fontSizeString.Length > 0)
 					{
-						sizeEm = float.Parse(fontSizeString);
+						sizeEm = float.Parse(fontSizeString, CultureInfo.InvariantCulture);
 					}
 				}	
 
@@ -34,7 +35,7 @@ namespace Beldavia.Drawing
 					string fontStyleString = m1.Groups[3].Value;
 					if (fontStyleString != null)
 					{
-						string[] fontStyles = fontStyleString.Split(new char[]{','});
+						string[] fontStyles = Regex.Split(fontStyleString.Trim(), "\\s*,\\s*");
 						foreach (string style in fontStyles)
 						{
 							if (StringUtil.EqualsIgnoreCase(style, "bold"))
@@ -61,7 +62,7 @@ namespace Beldavia.Drawing
 
 		public static string ParseFont(Font font)
 		{
-			string metaInformation = font.Name + "," + font.Size;
+			string metaInformation = font.Name + "," + font.Size.ToString(CultureInfo.InvariantCulture);
 			if (font.Bold)
 				metaInformation += ",Bold";
 			if (font.Italic)
@@ -119,7 +120,7 @@ namespace Beldavia.Drawing
 				else
 					if (hasToBeTruncated)
 					result += appendix;
-				if (g.MeasureString(text, font).Width <= maxLength)
+				if (g.MeasureString(result, font).Width <= maxLength)
 					break;
 
 				if (text.Length == 0)

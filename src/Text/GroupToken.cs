@@ -266,6 +266,8 @@ namespace Beldavia.Text
         {
             // When groupTokens.GetEqualGroupToken returns a token, that token is returned instead
             // of a new copy, so tokens shared among several parents are copied once per list.
+            if (groupTokens == null)
+                groupTokens = new GroupTokenList();
             GroupToken token = groupTokens.GetEqualGroupToken(this);
             if (token != null)
                 return token;

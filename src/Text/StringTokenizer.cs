@@ -164,8 +164,8 @@ namespace Beldavia.Text
                 }
                 else
                 {
-                    int startIndex = 0;
-                    int endIndex = Source.Length;
+                    int startIndex = InnerIndex;
+                    int endIndex = InnerEndIndex;
 
                     if (index > 0)
                     {
@@ -573,7 +573,7 @@ namespace Beldavia.Text
 
             if (index == 0)
             {
-                return 0;
+                return InnerIndex;
             }
             else
             {
@@ -604,24 +604,22 @@ namespace Beldavia.Text
             }
             if (IncludeWhitespaceInDelimiters)
             {
-                delimiters.Insert(0, @"\s*").Append(@"\s*");
+                delimiters.Insert(0, @"\s*(?:").Append(@")\s*");
             }
 
             MatchCollection matches = Regex.Matches(Source, delimiters.ToString(), DelimiterOptions);
 
             TokenizerTokenList foundTokens = ParseMatches(matches, null);
 
-            if (Groups.Count > 0)
+            //Remove any delimiters outside this token's inner value, and any grouped delimiters
+            for (int i = 0; i < foundTokens.Count; i++)
             {
-                //Remove any grouped delimiters from the list
-                for (int i = 0; i < foundTokens.Count; i++)
+                TokenizerToken foundToken = foundTokens[i];
+                if (foundToken.Index < InnerIndex || foundToken.EndIndex > InnerEndIndex ||
+                    (Groups.Count > 0 && Groups.IsInGroup(foundToken)))
                 {
-                    TokenizerToken foundToken = foundTokens[i];
-                    if (Groups.IsInGroup(foundToken))
-                    {
-                        foundTokens.RemoveAt(i);
-                        i--;
-                    }
+                    foundTokens.RemoveAt(i);
+                    i--;
                 }
             }
 
@@ -1418,7 +1416,11 @@ namespace Beldavia.Text
         protected void CopyFieldsToClone(StringTokenizer clone)
         {
             // We need only some of the fields set
-            clone._groupingTokens = _groupingTokens.Clone(null);
+            if (_groupingTokens != null)
+            {
+                clone._groupingTokens = _groupingTokens.Clone(null);
+                clone._groupingTokens.CollectionChanged += new EventHandler(clone.GroupingTokens_CollectionChanged);
+            }
 
             clone._groupOptions = _groupOptions;
 
@@ -1523,7 +1525,7 @@ namespace Beldavia.Text
             lastCompletedGroupEndIndex = 0;
             lastCompletedGroupIndex = -1;
 
-            TokenizerGroupTokenList list = new TokenizerGroupTokenList(null);
+            TokenizerGroupTokenList list = new TokenizerGroupTokenList(this);
 
             // Receiving instance is the root and now parent
             FindRelatedGroupTokenAndPopulateList(list, foundGroupTokens, 0, null, 0);

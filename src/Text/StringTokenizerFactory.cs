@@ -11,7 +11,7 @@ namespace Beldavia.Text
 		#region Fields
 
 		/// <summary>The list of possible GroupTokens</summary>
-		public GroupTokenList GroupTokens;
+		public GroupTokenList GroupTokens = new GroupTokenList();
 
 		/// <summary>Possible delimiters in the StringTokenizer</summary>
 		public string[] Delimiters = 

@@ -121,7 +121,7 @@ namespace Beldavia.Text
 
 		public bool IsInGroup(int index)
 		{
-			return IsInGroup(index, index);
+			return IsInGroup(index, index + 1);
 		}
 
 		public bool IsInGroup(TokenizerToken token)

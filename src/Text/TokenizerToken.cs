@@ -82,7 +82,7 @@ namespace Beldavia.Text {
         private static GroupCollection EmptyGroupCollection {
             get {
                 if (_emptyGroupCollection == null)
-                    _emptyGroupCollection = Activator.CreateInstance(typeof(GroupCollection), true) as GroupCollection;
+                    _emptyGroupCollection = Match.Empty.Groups;
                 return _emptyGroupCollection;
             }
         }
@@ -97,7 +97,7 @@ namespace Beldavia.Text {
         internal TokenizerToken(int index, int length, string source, GroupCollection matchGroups) {
             if (source == null)
                 throw new ArgumentNullException("source");
-            if (index < 0 || index >= source.Length)
+            if (index < 0 || index > source.Length)
                 throw new ArgumentOutOfRangeException("index is out of range");
             if (length < 0 || (length + index) > source.Length)
                 throw new ArgumentOutOfRangeException("length is out of range");
