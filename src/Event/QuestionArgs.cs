@@ -49,6 +49,14 @@ namespace Beldavia.Event
             {
                 CreateButton(messageBox, "No", QuestionAnswer.No);
             }
+            if ((PossibleAnswers & QuestionAnswer.NoToAll) != 0)
+            {
+                CreateButton(messageBox, "No to all", QuestionAnswer.NoToAll);
+            }
+            if ((PossibleAnswers & QuestionAnswer.Cancel) != 0)
+            {
+                CreateButton(messageBox, "Cancel", QuestionAnswer.Cancel);
+            }
 
             string result = messageBox.Show(owner);
             Answer = (QuestionAnswer)Enum.Parse(typeof(QuestionAnswer), result);

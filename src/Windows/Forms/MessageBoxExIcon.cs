@@ -1,0 +1,14 @@
+namespace Beldavia.Windows.Forms
+{
+	/// <summary>
+	/// The icon a MessageBoxEx shows beside its text.
+	/// </summary>
+	public enum MessageBoxExIcon
+	{
+		None,
+		Information,
+		Question,
+		Warning,
+		Error
+	}
+}
