@@ -120,9 +120,22 @@ namespace Beldavia.Reflection
             }
 
 
-            FieldInfo[] fields = destType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            Array cloneArray = clone as Array;
+            if (cloneArray != null)
+            {
+                // An array is merged item by item; one that changed its length is replaced.
+                if (((Array)dest).Length != cloneArray.Length)
+                {
+                    dest = CloneUtil.CreateMemberwizeClone(clone);
+                    objectGraph.Set(clone, dest, true);
+                }
+                MergeArray(cloneArray, (Array)dest, objectGraph);
+                return dest;
+            }
 
-            foreach (FieldInfo fieldInfo in fields)
+            // Private fields of the base types are walked too, as CloneUtil.Clone does.
+            for (Type type = destType; type != null; type = type.BaseType)
+            foreach (FieldInfo fieldInfo in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 object fieldValue = fieldInfo.GetValue(clone);
 
@@ -163,6 +176,21 @@ namespace Beldavia.Reflection
             }
 
             return dest;
+        }
+
+        private static void MergeArray(Array clone, Array dest, OrderedFlagDictionary<object, object, bool> objectGraph)
+        {
+            int[] indices = new int[clone.Rank];
+            for (int n = 0; n < clone.Length; n++)
+            {
+                int rest = n;
+                for (int dimension = clone.Rank - 1; dimension >= 0; dimension--)
+                {
+                    indices[dimension] = rest % clone.GetLength(dimension);
+                    rest /= clone.GetLength(dimension);
+                }
+                dest.SetValue(Merge(clone.GetValue(indices), objectGraph), indices);
+            }
         }
 
         private static bool IsTypeCopyDirect(Type type)

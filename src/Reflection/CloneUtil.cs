@@ -227,7 +227,7 @@ namespace Beldavia.Reflection
 
             if (!type.IsValueType)
             {
-                objectGraph.Add(expected, actual);
+                objectGraph[expected] = actual;
             }
 
             if (type.IsArray)
@@ -373,6 +373,8 @@ namespace Beldavia.Reflection
         private static bool IsSimpleValue(object value)
         {
             return value is IntPtr
+                || value is bool
+                || value is char
                 || value is int
                 || value is short
                 || value is long

@@ -34,6 +34,11 @@ namespace Beldavia.Reflection
 			System.Reflection.ParameterInfo[] parameters = method.GetParameters();
 			
 			string returnVal = "void";
+			MethodInfo methodInfo = method as MethodInfo;
+			if (methodInfo != null && methodInfo.ReturnType != typeof(void))
+			{
+				returnVal = methodInfo.ReturnType.Name;
+			}
 			System.Text.StringBuilder args = new System.Text.StringBuilder();
 			foreach (System.Reflection.ParameterInfo param in parameters)
 			{

@@ -107,13 +107,20 @@ namespace Beldavia.Threading {
                 while (WorkerThread.IsAlive)
                     Thread.Sleep(100);
                 ReportProgress(100);
-                _isWorking = false;
+                lock (this) {
+                    MonitorThread = null;
+                    _isWorking = false;
+                }
+                OnRunWorkerCompleted(new RunWorkerCompletedEventArgs(_doWorkEventArgs));
             }
 
         }
 
+        private DoWorkEventArgs _doWorkEventArgs;
+
         private void StartWorker() {
             DoWorkEventArgs e = new DoWorkEventArgs();
+            _doWorkEventArgs = e;
             try {
                 OnDoWork(e);
             }
@@ -122,9 +129,6 @@ namespace Beldavia.Threading {
                 OnExceptionOccurred(xe);
                 if (!xe.Handled)
                     throw;
-            }
-            finally {
-                OnRunWorkerCompleted(new RunWorkerCompletedEventArgs(e));
             }
         }
 
@@ -187,8 +191,8 @@ namespace Beldavia.Threading {
         /// This one just returns current progress value.
         /// </summary>
         public int GetProgress() {
-            LocalProgress lp = LocalProgress.GetLocalProgress(ref _localProgress);
-            return lp.CalculateOverallProgress();
+            LocalProgress lp = _localProgress;
+            return lp == null ? 0 : lp.CalculateOverallProgress();
         }
 
         private LocalProgress _localProgress;
