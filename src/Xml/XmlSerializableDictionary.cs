@@ -65,7 +65,7 @@ namespace Beldavia.Xml
 
 			foreach( XMLSerializableDictionaryItem item in this )
 			{
-				if( StringUtil.EqualsIgnoreCase( item.Key, key ) )
+				if( IgnoreCaseForKeys ? StringUtil.EqualsIgnoreCase( item.Key, key ) : item.Key == key )
 				{
 					return item;
 				}

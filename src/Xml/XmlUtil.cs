@@ -529,6 +529,8 @@ namespace Beldavia.Xml
 			// The new node is created in the destination document, so nodes from another document
 			// can be copied. It is inserted before its attributes and children are added.
 			element = doc.CreateNode(node.NodeType, node.LocalName, node.NamespaceURI);
+			if (node.Value != null)
+				element.Value = node.Value;
 			
 			// First falls back to appending when parentNode has no children; descendants are
 			// always appended Last, so their order is kept.
@@ -648,7 +650,7 @@ namespace Beldavia.Xml
 
 			// The qualified name is used as a single child-axis XPath step, so only direct
 			// children of parent are selected.
-			string xpath = target.Name;
+			string xpath = target.LocalName;
 
 			// In XPath 1.0 a bare name never matches an element in a namespace. A namespaced
 			// target is therefore looked up as mp:name, with mp bound to its namespace URI in a

@@ -45,12 +45,16 @@ namespace Beldavia.Xml.Serialization
 		void IXmlSerializable.ReadXml(XmlReader reader)
 		{
 			if (reader.IsEmptyElement)
+			{
+				reader.Read();
 				return;
+			}
 
 			string type = reader.GetAttribute("type");
 			if (type == null)
 				throw new XmlException("The XmlObject misses the type attribute");
 			Type t = Type.GetType(type);
+			_itemType = t;
 			_item = XmlSerializerUtil.DeserializeObject(t, reader);
 		}
 
