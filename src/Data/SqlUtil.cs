@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Data.Common;
 using System.Data.OleDb;
+using System.Globalization;
 
 
 
@@ -754,7 +755,7 @@ namespace Beldavia.Data
             }
             if (_dataTable != null)
             {
-                return DateTime.Parse(_dataTable.Rows[_position][i].ToString());
+                return Convert.ToDateTime(_dataTable.Rows[_position][i]);
             }
             throw new ArgumentException("Can't perform action on an uninitialized SqlUtil!");
         }
@@ -865,7 +866,7 @@ namespace Beldavia.Data
             }
             if (_dataTable != null)
             {
-                return double.Parse(_dataTable.Rows[_position][i].ToString());
+                return Convert.ToDouble(_dataTable.Rows[_position][i]);
             }
             throw new ArgumentException("Can't perform action on an uninitialized SqlUtil!");
         }
@@ -931,11 +932,11 @@ namespace Beldavia.Data
             string sqlDate;
             if (includeTime)
             {
-                sqlDate = "CONVERT(datetime,'" + date.ToString("yyyy-MM-dd HH:mm:ss.fff") + "',121)";
+                sqlDate = "CONVERT(datetime,'" + date.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "',121)";
             }
             else
             {
-                sqlDate = "CONVERT(datetime,'" + date.ToString("yyyyMMdd") + "',112)";
+                sqlDate = "CONVERT(datetime,'" + date.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + "',112)";
             }
             return sqlDate;
         }
@@ -990,7 +991,7 @@ namespace Beldavia.Data
                                 
                                 cmd.ExecuteNonQuery();
                             }
-                            catch (SqlException e)
+                            catch (DbException e)
                             {
                                 if (exitOnException)
                                 {
@@ -1278,6 +1279,10 @@ namespace Beldavia.Data
             {
                 if (disposing)
                 {
+                    if (_reader != null)
+                    {
+                        _reader.Close();
+                    }
                     if (_con != null)
                     {
                         _con.Dispose();
