@@ -14,14 +14,19 @@ namespace Beldavia.Tests
 	public class DialogPresser : IDisposable
 	{
 		private readonly Timer _timer = new Timer();
-		private readonly string _buttonText;
+		private readonly Queue<string> _buttonTexts;
+		/// <summary>Typed into the dialog's text box before the button is pressed.</summary>
+		public string TypeText;
+		/// <summary>Runs on the dialog before the button is pressed.</summary>
+		public Action<Form> BeforePress;
 		public readonly List<string> Buttons = new List<string>();
 		public readonly List<string> Texts = new List<string>();
 		public string Caption;
 
-		public DialogPresser(string buttonText)
+		/// <summary>Presses one button on each dialog shown, in order.</summary>
+		public DialogPresser(params string[] buttonTexts)
 		{
-			_buttonText = buttonText;
+			_buttonTexts = new Queue<string>(buttonTexts);
 			_timer.Interval = 100;
 			_timer.Tick += OnTick;
 			_timer.Start();
@@ -31,14 +36,24 @@ namespace Beldavia.Tests
 		{
 			foreach (Form form in Application.OpenForms)
 			{
-				if (!form.Visible || !form.Modal)
+				if (!form.Visible || !form.Modal || _buttonTexts.Count == 0)
 					continue;
+				Buttons.Clear();
+				Texts.Clear();
 				Button target = null;
 				Collect(form, ref target);
 				if (target == null)
 					continue;
-				_timer.Stop();
+				_buttonTexts.Dequeue();
+				if (_buttonTexts.Count == 0)
+					_timer.Stop();
 				Caption = form.Text;
+				if (TypeText != null)
+					foreach (Control control in form.Controls)
+						if (control is TextBox)
+							control.Text = TypeText;
+				if (BeforePress != null)
+					BeforePress(form);
 				target.PerformClick();
 				return;
 			}
@@ -51,7 +66,7 @@ namespace Beldavia.Tests
 				if (control is Button)
 				{
 					Buttons.Add(control.Text);
-					if (control.Text == _buttonText)
+					if (control.Text == _buttonTexts.Peek())
 						target = (Button)control;
 				}
 				else if (control.Text.Length > 0)

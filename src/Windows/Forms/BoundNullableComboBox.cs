@@ -56,7 +56,7 @@ namespace Beldavia.Windows.Forms
 			}
 		}
 
-		private BindingMemberInfo _displayMember;
+		private BindingMemberInfo _displayMember = new BindingMemberInfo("");
 		[Editor("System.Windows.Forms.Design.DataMemberFieldEditor, System.Design, Version=1.0.3300.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(UITypeEditor))]
 		[DefaultValue("")]
 		public string DisplayMember
@@ -79,7 +79,7 @@ namespace Beldavia.Windows.Forms
 			}
 		}
 
-		private BindingMemberInfo _valueMember;
+		private BindingMemberInfo _valueMember = new BindingMemberInfo("");
 		[DefaultValue("")]
 		[Editor("System.Windows.Forms.Design.DataMemberFieldEditor, System.Design, Version=1.0.3300.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(UITypeEditor))]
 		public string ValueMember

@@ -42,7 +42,7 @@ namespace Beldavia.Windows.Forms.Design
 					return value;
 
 				EditorForm.Value = value;
-				EditorForm.ShowDialog();
+				service.ShowDialog(EditorForm);
 			}
 			return value;
 
