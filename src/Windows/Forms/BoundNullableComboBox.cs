@@ -436,7 +436,11 @@ namespace Beldavia.Windows.Forms
 				if (newDataSource != null && this.BindingContext != null
 					&& newDataSource != System.DBNull.Value) // Changing with DBNull lets .NET raise a stupid exception
 				{
-					CurrencyManager currencyManager = (CurrencyManager)this.BindingContext[newDataSource, newDisplayMember.BindingPath];
+					CurrencyManager currencyManager = this.BindingContext[newDataSource, newDisplayMember.BindingPath] as CurrencyManager;
+					// A path into the items' members ("Address.City") leads to no list; the items are
+					// then read through BindNavigatorInfo.
+					if (currencyManager == null)
+						currencyManager = (CurrencyManager)this.BindingContext[newDataSource];
 					lookup = BoundNullableComboBox.NullableCurrencyManager.GetManager(currencyManager);
 				}				
 				
@@ -498,6 +502,7 @@ namespace Beldavia.Windows.Forms
 			{
 				if (typeof(IList).IsAssignableFrom(props[i].PropertyType))  continue;
 				if (props[i].Name.Equals(bindingMemberInfo.BindingField)) return true;
+				if (props[i].Name.Equals(bindingMemberInfo.BindingMember.Split('.')[0])) return true;
 			}
 			return false;
 		}
