@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.CodeDom.Compiler;
 using System.ComponentModel;
+using System.IO;
 using System.Reflection;
 using Beldavia.Collections;
 using Beldavia.Reflection;
 using Beldavia.Threading;
+using Microsoft.CSharp;
 using Xunit;
 
 namespace Beldavia.Tests
@@ -159,9 +162,30 @@ namespace Beldavia.Tests
 
 			Assembly library = typeof(ReflectionUtil).Assembly;
 			Assert.Equal(library.GetName().Version.ToString(), AssemblyUtil.GetVersionNumber(library.Location));
-			Assembly entry = Assembly.GetEntryAssembly();
-			if (entry != null)
-				Assert.Equal(entry.GetName().Name + " v" + entry.GetName().Version, ReflectionUtil.GetApplicationName(true));
+		}
+
+		[Fact]
+		public void GetApplicationNameNamesTheRunningProgram()
+		{
+			// The test host has no entry assembly, so a small program is built and run.
+			string folder = Path.Combine(Path.GetTempPath(), "beldavia-app-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			string library = typeof(ReflectionUtil).Assembly.Location;
+			File.Copy(library, Path.Combine(folder, Path.GetFileName(library)));
+			CompilerParameters parameters = new CompilerParameters(new[] { library }, Path.Combine(folder, "NamedApp.exe"));
+			parameters.GenerateExecutable = true;
+			CompilerResults results = new CSharpCodeProvider().CompileAssemblyFromSource(parameters,
+				"[assembly: System.Reflection.AssemblyVersion(\"1.2.3.4\")] class P { static void Main(string[] a) { " +
+				"System.IO.File.WriteAllText(a[0], Beldavia.Reflection.ReflectionUtil.GetApplicationName(true)); } }");
+			Assert.Empty(results.Errors);
+			string output = Path.Combine(folder, "name.txt");
+			AppDomainSetup setup = new AppDomainSetup();
+			setup.ApplicationBase = folder;
+			AppDomain domain = AppDomain.CreateDomain("NamedApp", null, setup);
+			domain.ExecuteAssembly(parameters.OutputAssembly, new[] { output });
+			AppDomain.Unload(domain);
+			Assert.Equal("NamedApp v1.2.3.4", File.ReadAllText(output));
+			Directory.Delete(folder, true);
 		}
 
 		[Fact]
