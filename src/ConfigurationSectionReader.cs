@@ -139,6 +139,7 @@ namespace Beldavia
 
             this.DBHash.Clear();
             this.IDHash.Clear();
+            this._databaseSettings = null;
 
             try
             {

@@ -387,6 +387,7 @@ namespace SqlServerStandIn
 					{
 						if (reader.FieldCount == 0)
 						{
+							reader.Close();
 							result.RowCount = reader.RecordsAffected;
 							return result;
 						}

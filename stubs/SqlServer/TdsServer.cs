@@ -303,7 +303,7 @@ namespace SqlServerStandIn
 				bool last = i == results.Count - 1 && !rpc;
 				if (result.Columns != null)
 					reply.ResultSet(result);
-				reply.Done(rpc ? (byte)0xFF : (byte)0xFD, (ushort)(DoneCount | (last ? 0 : DoneMore)), result.RowCount);
+				reply.Done(rpc ? (byte)0xFF : (byte)0xFD, (ushort)(DoneCount | (last ? 0 : DoneMore)), result.Columns != null ? 0xC1 : 0xC3, result.RowCount);
 			}
 			if (rpc)
 			{
@@ -563,9 +563,15 @@ namespace SqlServerStandIn
 
 			public void Done(byte token, ushort status, long rowCount)
 			{
+				Done(token, status, 0xC1, rowCount);
+			}
+
+			/// <param name="command">0xC1 for a SELECT; the client counts rows affected for the others.</param>
+			public void Done(byte token, ushort status, int command, long rowCount)
+			{
 				Byte(token);
 				UShort(status);
-				UShort(0xC1);
+				UShort(command);
 				Bytes(BitConverter.GetBytes(rowCount));
 			}
 
