@@ -291,6 +291,12 @@ namespace Beldavia.Tests
 				customers.SelectedValue = 8;
 				Assert.Equal(8, customers.SelectedValue);
 
+				BindingList<object> mixed = new BindingList<object> { new Customer { Id = 1 } };
+				BoundNullableComboBox mixedCombo = new BoundNullableComboBox();
+				form.Controls.Add(mixedCombo);
+				mixedCombo.DataSource = mixed;
+				Assert.Throws<ArrayTypeMismatchException>(() => mixed.Add(new Address()));
+
 			}
 		}
 
