@@ -106,6 +106,9 @@ namespace Beldavia.Tests
 			Assert.Equal(new[] { "max(a,b)", "c" }, tokenizer.Split());
 			Assert.Equal(new[] { "a", "b" }, new StringTokenizerFactory().Tokenize("a,b").Split());
 
+			GroupToken brackets = new GroupToken("(", ")");
+			Assert.True(brackets.Equals((GroupToken)brackets.Clone(null)));
+
 			StringTokenizer plain = new StringTokenizer("a,b");
 			Assert.Equal(plain.Split(), ((StringTokenizer)plain.Clone()).Split());
 			StringTokenizer clone = (StringTokenizer)tokenizer.Clone();
@@ -128,6 +131,7 @@ namespace Beldavia.Tests
 				tokens.Add(token);
 			Assert.Equal(new[] { "f(a)", "(a)", ",", "b" }, Strings(tokens));
 			Assert.IsType<ItemToken>(tokens[0]);
+			Assert.NotNull(((TokenizerToken)tokens[0]).MatchGroups);
 			Assert.IsType<TokenizerGroupToken>(tokens[1]);
 			Assert.Empty(new StringTokenizer(null, ","));
 		}
