@@ -79,10 +79,5 @@ namespace Beldavia.ComponentModel
 		{
 			return _enum.GetHashCode();
 		}
-
-		public override string ToString()
-		{
-			return DisplayName;
-		}
 	}
 }

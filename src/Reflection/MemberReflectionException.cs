@@ -8,8 +8,6 @@ namespace Beldavia.Reflection
 	/// </summary>
 	public class MemberReflectionException : ApplicationException
 	{
-		private MemberInfo _member;
-
 		public MemberReflectionException(MemberInfo member, string message)
 			: this(member, message, null)
 		{
@@ -18,12 +16,6 @@ namespace Beldavia.Reflection
 		public MemberReflectionException(MemberInfo member, string message, Exception innerException)
 			: base(message, innerException)
 		{
-			_member = member;
-		}
-
-		public MemberInfo Member
-		{
-			get { return _member; }
 		}
 	}
 }

@@ -7,17 +7,9 @@ namespace Beldavia.Reflection
 	/// </summary>
 	public class TypeReflectionException : ApplicationException
 	{
-		private Type _type;
-
 		public TypeReflectionException(Type type, string format, params object[] args)
 			: base(string.Format(format, args))
 		{
-			_type = type;
-		}
-
-		public Type Type
-		{
-			get { return _type; }
 		}
 	}
 }

@@ -19,7 +19,6 @@ namespace SqlServerStandIn
 		private const byte PacketSqlBatch = 0x01;
 		private const byte PacketRpc = 0x03;
 		private const byte PacketReply = 0x04;
-		private const byte PacketAttention = 0x06;
 		private const byte PacketLogin7 = 0x10;
 		private const byte PacketPreLogin = 0x12;
 
@@ -119,13 +118,9 @@ namespace SqlServerStandIn
 				case PacketLogin7:
 					return Login(session, message);
 				case PacketSqlBatch:
-					return Run(session, delegate { return _engine.ExecuteBatch(session.Login, session.Database, ReadBatch(message)); }, false);
+					return Run(delegate { return _engine.ExecuteBatch(session.Login, session.Database, ReadBatch(message)); }, false);
 				case PacketRpc:
-					return Run(session, delegate { return ExecuteRpc(session, message); }, true);
-				case PacketAttention:
-					TokenWriter done = new TokenWriter();
-					done.Done(0xFD, 0x0020, 0);
-					return done.ToArray();
+					return Run(delegate { return ExecuteRpc(session, message); }, true);
 				default:
 					return null;
 			}
@@ -280,7 +275,7 @@ namespace SqlServerStandIn
 
 		private delegate List<SqlEngine.Result> Execution();
 
-		private static byte[] Run(Session session, Execution execution, bool rpc)
+		private static byte[] Run(Execution execution, bool rpc)
 		{
 			TokenWriter reply = new TokenWriter();
 			List<SqlEngine.Result> results;
@@ -396,35 +391,15 @@ namespace SqlServerStandIn
 					case 0x68: // BITN
 					case 0x6D: // FLTN
 					case 0x6F: // DATETIMN
-					case 0x24: // GUIDN
 						Byte();
 						value = FixedValue(type, Bytes(Byte()));
 						break;
-					case 0x6A: // DECIMALN
-					case 0x6C: // NUMERICN
-						Byte();
-						Byte();
-						byte scale = Byte();
-						value = DecimalValue(Bytes(Byte()), scale);
-						break;
 					case 0xE7: // NVARCHAR
-					case 0xEF: // NCHAR
-					case 0xA7: // BIGVARCHAR
-					case 0xAF: // BIGCHAR
 					{
 						ushort max = UShort();
 						Bytes(5); // collation
 						byte[] bytes = max == 0xFFFF ? Plp() : Sized();
-						value = bytes == null ? (object)DBNull.Value
-							: (type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(bytes) : Encoding.UTF8.GetString(bytes));
-						break;
-					}
-					case 0xA5: // BIGVARBINARY
-					case 0xAD: // BIGBINARY
-					{
-						ushort max = UShort();
-						byte[] bytes = max == 0xFFFF ? Plp() : Sized();
-						value = bytes == null ? (object)DBNull.Value : bytes;
+						value = bytes == null ? (object)DBNull.Value : Encoding.Unicode.GetString(bytes);
 						break;
 					}
 					default:
@@ -469,23 +444,11 @@ namespace SqlServerStandIn
 						return bytes[0] != 0;
 					case 0x6D:
 						return bytes.Length == 8 ? BitConverter.ToDouble(bytes, 0) : BitConverter.ToSingle(bytes, 0);
-					case 0x6F:
+					default:
 						return bytes.Length == 8
 							? new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(bytes, 0)).AddMilliseconds(BitConverter.ToUInt32(bytes, 4) * 10.0 / 3)
 							: new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(bytes, 0)).AddMinutes(BitConverter.ToUInt16(bytes, 2));
-					default:
-						return new Guid(bytes);
 				}
-			}
-
-			private static object DecimalValue(byte[] bytes, byte scale)
-			{
-				if (bytes.Length == 0)
-					return DBNull.Value;
-				int[] parts = new int[4];
-				for (int i = 1; i < bytes.Length && i < 13; i++)
-					parts[(i - 1) / 4] |= bytes[i] << (8 * ((i - 1) % 4));
-				return new decimal(parts[0], parts[1], parts[2], bytes[0] == 0, scale);
 			}
 		}
 

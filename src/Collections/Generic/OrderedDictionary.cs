@@ -33,7 +33,6 @@ namespace Beldavia.Collections.Generic
 		public TValue this[TKey key]
 		{
 			get { return _values[key]; }
-			set { Set(key, value); }
 		}
 
 		/// <summary>
