@@ -180,7 +180,7 @@ namespace Beldavia.Tests
 		}
 
 		[Fact]
-		public void RandomLettersAndDigitsCoverTheirRangeAndSkipInvalidValues()
+		public void RandomValuesCoverTheirRangeAndSkipInvalidValues()
 		{
 			string all = RandomUtil.GetRandomLetterAndDigitString(5000);
 			Assert.Contains("0", all);
@@ -188,6 +188,13 @@ namespace Beldavia.Tests
 			Assert.Matches("^[0-9A-Za-z]+$", all);
 			for (int i = 0; i < 500; i++)
 				Assert.NotEqual("a", RandomUtil.GetRandomLetterAndDigitString(1, "a", "b", "c", "d", "e", "f", "g", "h"));
+			bool full = false;
+			for (int i = 0; i < 5000 && !full; i++)
+			{
+				System.Drawing.Color color = RandomUtil.GetRandomColor();
+				full = color.R == 255 || color.G == 255 || color.B == 255;
+			}
+			Assert.True(full);
 		}
 
 		[Fact]
