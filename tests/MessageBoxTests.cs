@@ -35,6 +35,30 @@ namespace Beldavia.Tests
 		}
 
 		[Fact]
+		public void MessageBoxExShowsAWrappedTextAboveItsButtons()
+		{
+			MessageBoxEx box = MessageBoxExManager.CreateMessageBox(null);
+			box.Text = "A text long enough to wrap. " + new string('x', 60) + " " + new string('y', 60);
+			box.AddButton(MessageBoxExButtons.Ok);
+			Label label = null;
+			Button button = null;
+			using (DialogPresser presser = new DialogPresser("Ok"))
+			{
+				presser.BeforePress = delegate(Form form)
+				{
+					foreach (Control control in form.Controls)
+					{
+						if (control is Label) label = (Label)control;
+						if (control is Button) button = (Button)control;
+					}
+				};
+				box.Show(null);
+			}
+			Assert.True(label.Height >= 3 * label.Font.Height);
+			Assert.True(button.Top >= label.Bottom);
+		}
+
+		[Fact]
 		public void MessageBoxExClosedWithoutAButtonGivesCancel()
 		{
 			MessageBoxEx box = MessageBoxExManager.CreateMessageBox(null);

@@ -81,11 +81,9 @@ namespace Beldavia.Windows.Forms
 
 				Label label = new Label();
 				label.Text = Text;
-				label.AutoSize = true;
-				label.MaximumSize = new Size(400, 0);
-				label.Location = new Point(textLeft, Margin);
+				Size textSize = label.GetPreferredSize(new Size(400, 0));
+				label.SetBounds(textLeft, Margin, textSize.Width, textSize.Height);
 				form.Controls.Add(label);
-				Size textSize = label.PreferredSize;
 
 				int buttonTop = Margin * 2 + Math.Max(textSize.Height, 32);
 				int left = Margin;
