@@ -75,6 +75,15 @@ namespace Beldavia.Tests
 		}
 
 		[Fact]
+		public void CreatesAnEmptyGroupWithoutGroupingTokens()
+		{
+			StringTokenizer tokenizer = new StringTokenizer("a,b", ",");
+			TokenizerGroupToken empty = tokenizer.Groups.CreateEmptyTokenAt(1, new GroupToken("(", ")"));
+			Assert.Same(tokenizer, empty.Parent);
+			Assert.Equal(1, empty.Index);
+		}
+
+		[Fact]
 		public void SearchesOutsideGroups()
 		{
 			StringTokenizer tokenizer = StringTokenizer.DefaultGroupingTokenizer;

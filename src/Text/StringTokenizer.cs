@@ -1517,7 +1517,7 @@ namespace Beldavia.Text
                 return ConnectGroupTokens(foundTokens);
             }
 
-            return new TokenizerGroupTokenList(null);
+            return new TokenizerGroupTokenList(this);
         }
 
         private TokenizerGroupTokenList ConnectGroupTokens(TokenizerTokenList foundGroupTokens)
