@@ -165,5 +165,12 @@ namespace Beldavia.Tests
 				Assert.Equal("HI", result);
 			}
 		}
+
+		[Fact]
+		public void InvokeStaticTellsOverloadsApart()
+		{
+			Assert.Equal("ab", DelegateUtil.InvokeStatic<string>("Concat", "a", "b"));
+			Assert.Equal("abc", DelegateUtil.InvokeStatic<string>("Concat", "a", "b", "c"));
+		}
 	}
 }

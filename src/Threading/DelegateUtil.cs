@@ -179,7 +179,7 @@ namespace Beldavia.Threading
 		private static string GetTypeFullName(MethodInfo method)
 		{
 			return String.Concat("CustomDelegates", Type.Delimiter, 
-				method.DeclaringType.FullName, "_", method.Name);
+				method.DeclaringType.FullName, "_", method.Name, "_", method.MetadataToken);
 		}
 
 		/// <summary>
