@@ -172,5 +172,20 @@ namespace Beldavia.Tests
 			Assert.Equal("ab", DelegateUtil.InvokeStatic<string>("Concat", "a", "b"));
 			Assert.Equal("abc", DelegateUtil.InvokeStatic<string>("Concat", "a", "b", "c"));
 		}
+
+		[Fact]
+		public void PriorityIsSetBetweenRuns()
+		{
+			BackgroundWorker worker = new BackgroundWorker();
+			AutoResetEvent completed = new AutoResetEvent(false);
+			worker.DoWork += delegate { };
+			worker.RunWorkerCompleted += delegate { completed.Set(); };
+			worker.RunWorkerAsync();
+			Assert.True(completed.WaitOne(10000));
+			worker.Priority = ThreadPriority.BelowNormal;
+			worker.RunWorkerAsync();
+			Assert.True(completed.WaitOne(10000));
+			Assert.Equal(ThreadPriority.BelowNormal, worker.Priority);
+		}
 	}
 }

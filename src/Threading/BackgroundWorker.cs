@@ -64,7 +64,7 @@ namespace Beldavia.Threading {
             get { return _priority; }
             set {
                 _priority = value;
-                if (WorkerThread != null)
+                if (WorkerThread != null && WorkerThread.IsAlive)
                     WorkerThread.Priority = value;
             }
         }
