@@ -329,6 +329,7 @@ namespace Beldavia.Tests
 					}
 					Assert.True(Directory.Exists(Path.Combine(root, "renamed")));
 					Assert.Equal("renamed", a.Text);
+					Assert.Equal(Path.Combine(root, "renamed", "inner"), ((FolderTreeNode)a.Nodes[0]).DirectoryInfo.FullName);
 
 					using (DialogPresser presser = new DialogPresser("OK", "OK"))
 					{

@@ -134,6 +134,7 @@ namespace Beldavia.Windows.Forms
 					{
 						SelectedDirectory.MoveTo(SelectedDirectory.Parent.FullName + "/" + newName);
 						SelectedFolderTreeNode.UpdateNode();
+						SelectedFolderTreeNode.PopulateNode();
 					}
 					catch(Exception ex)
 					{
