@@ -69,11 +69,10 @@ namespace Beldavia.Windows.Forms
 				form.StartPosition = owner == null ? FormStartPosition.CenterScreen : FormStartPosition.CenterParent;
 
 				int textLeft = Margin;
-				Icon icon = GetSystemIcon();
-				if (icon != null)
+				if (Icon == MessageBoxExIcon.Question)
 				{
 					PictureBox picture = new PictureBox();
-					picture.Image = icon.ToBitmap();
+					picture.Image = SystemIcons.Question.ToBitmap();
 					picture.SetBounds(Margin, Margin, 32, 32);
 					form.Controls.Add(picture);
 					textLeft += 32 + Margin;
@@ -106,23 +105,6 @@ namespace Beldavia.Windows.Forms
 				form.ShowDialog(owner);
 			}
 			return result;
-		}
-
-		private Icon GetSystemIcon()
-		{
-			switch (Icon)
-			{
-				case MessageBoxExIcon.Information:
-					return SystemIcons.Information;
-				case MessageBoxExIcon.Question:
-					return SystemIcons.Question;
-				case MessageBoxExIcon.Warning:
-					return SystemIcons.Warning;
-				case MessageBoxExIcon.Error:
-					return SystemIcons.Error;
-				default:
-					return null;
-			}
 		}
 	}
 }

@@ -10,7 +10,6 @@ namespace Beldavia.Windows.Forms
 		Yes,
 		No,
 		Abort,
-		Retry,
-		Ignore
+		Retry
 	}
 }

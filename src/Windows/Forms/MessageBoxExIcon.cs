@@ -6,9 +6,6 @@ namespace Beldavia.Windows.Forms
 	public enum MessageBoxExIcon
 	{
 		None,
-		Information,
-		Question,
-		Warning,
-		Error
+		Question
 	}
 }
