@@ -112,7 +112,11 @@ namespace Beldavia
 				int iStart = start + startDelimiter.Length;
 				if (startAfterNewline)
 				{
-					iStart = source.IndexOf(Environment.NewLine, iStart) + 1;
+					int iNewline = source.IndexOf(Environment.NewLine, iStart);
+					if (iNewline > -1)
+					{
+						iStart = iNewline + Environment.NewLine.Length;
+					}
 				}
 
 				int end = source.IndexOf(endDelimiter, iStart);
@@ -133,7 +137,7 @@ namespace Beldavia
 					{
 						if (startAfterNewline)
 						{
-							int iNewStart = source.IndexOf(Environment.NewLine, iStart) + 1;
+							int iNewStart = source.IndexOf(Environment.NewLine, iStart) + Environment.NewLine.Length;
 							if (iNewStart > iStart)
 							{
 								iStart = iNewStart;

@@ -21,6 +21,8 @@ namespace Beldavia.Tests
 			string found;
 			Assert.Equal("Hello  world", StringUtil.FindText("Hello [name] world", "[", "]", false, out found));
 			Assert.Equal("name", found);
+			Assert.Equal("ab", StringUtil.FindText("a[x]b", "[", "]", true, out found));
+			Assert.Equal("x", found);
 			Assert.Equal(5, StringUtil.FindMatchingBrace("b(c)d)e)", '(', ')'));
 			Assert.Equal(new[] { "a", "(", "b", ")", "c" }, StringUtil.Split("a(b)c", new[] { "(", ")" }, true, RegexOptions.None));
 			Assert.Equal(new[] { "1", "5", "7" }, StringUtil.Split("1.5.7", "."));

@@ -142,6 +142,7 @@ namespace Beldavia.Tests
 			Assert.IsType<ItemToken>(tokens[0]);
 			Assert.NotNull(((TokenizerToken)tokens[0]).MatchGroups);
 			Assert.IsType<TokenizerGroupToken>(tokens[1]);
+			Assert.Equal(",", ((TokenizerToken)tokens[2]).Clone(null).MatchGroups[0].Value);
 			Assert.Empty(new StringTokenizer(null, ","));
 		}
 

@@ -283,13 +283,13 @@ namespace Beldavia.Text
 
 		#region OnComplete events
 
-		protected override void OnClearComplete()
+		protected override void OnClear()
 		{
 			foreach (TokenizerGroupToken token in this) 
 			{
 				token._parentList = null;
 			}
-			base.OnClearComplete();
+			base.OnClear();
 		}
 
 		protected override void OnInsertComplete(int index, object value)

@@ -139,6 +139,7 @@ namespace Beldavia.Text {
             clone.m_length = this.m_length;
             clone.m_value = this.m_value;
             clone.m_valueChanged = this.m_valueChanged;
+            clone._matchGroups = this._matchGroups;
 
         }
 
