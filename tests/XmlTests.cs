@@ -65,6 +65,12 @@ namespace Beldavia.Tests
 			Assert.Equal("<a><b x=\"1\" y=\"2\"><c /></b></a>", doc.OuterXml);
 			XmlUtil.CreateElement(doc, "a/b/d");
 			Assert.Equal("<a><b x=\"1\" y=\"2\"><c /><d /></b></a>", doc.OuterXml);
+
+			Assert.Equal("mp:Title", XmlUtil.CreateElement(new XmlDocument(), "mp:PropertySet/mp:Title").Name);
+			XmlDocument prefixed = Load("<mp:PropertySet xmlns:mp='urn:mp'/>");
+			XmlNode title = XmlUtil.CreateElement(prefixed, "mp:PropertySet/mp:Title");
+			Assert.Equal("<mp:PropertySet xmlns:mp=\"urn:mp\"><mp:Title /></mp:PropertySet>", prefixed.OuterXml);
+			Assert.Same(title, XmlUtil.CreateElement(prefixed, "mp:PropertySet/mp:Title"));
 		}
 
 		[Fact]

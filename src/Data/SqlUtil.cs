@@ -1223,14 +1223,22 @@ namespace Beldavia.Data
         /// <returns>The results of the Execute command.</returns>
         public static int ExecuteNonQuery(SqlCommand cmd)
         {
+            bool closeConn = false;
             try
             {
-                cmd.Connection.Open();
+                if (cmd.Connection.State == ConnectionState.Closed)
+                {
+                    cmd.Connection.Open();
+                    closeConn = true;
+                }
                 return cmd.ExecuteNonQuery();
             }
             finally
             {
-                cmd.Connection.Close();
+                if (closeConn)
+                {
+                    cmd.Connection.Close();
+                }
             }
         }
         /// <summary>

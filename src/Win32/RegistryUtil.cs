@@ -189,6 +189,8 @@ namespace Beldavia.Win32
 						newKey = baseKey.CreateSubKey(
 							String.Join("\\", components, 0, i + 1));
 					}
+					if (key != null && key != baseKey)
+						key.Close();
 					key = newKey;
 				}
 			}

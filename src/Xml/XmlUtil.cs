@@ -368,9 +368,20 @@ namespace Beldavia.Xml
 			{
 				if(nodeNames[i].Length > 0)
 				{
+					// A prefix in the step's name is bound to the namespace it stands for at parent
+					// (at the document element for the first step), so "mp:Title" can be looked up.
+					XmlNamespaceManager namespaces = new XmlNamespaceManager(doc.NameTable);
+					string prefix = Regex.Match(nodeNames[i], @"^([^@\[:]+):").Groups[1].Value;
+					string namespaceURI = "";
+					if (prefix.Length > 0)
+					{
+						namespaceURI = (parent == doc && doc.DocumentElement != null ? doc.DocumentElement : parent).GetNamespaceOfPrefix(prefix);
+						namespaces.AddNamespace(prefix, namespaceURI);
+					}
+
 					// An existing node that matches the step, conditions included, is reused, so
 					// only the missing tail of the path is created.
-					XmlNode node = parent.SelectSingleNode(nodeNames[i]);
+					XmlNode node = parent.SelectSingleNode(nodeNames[i], namespaces);
 					if(node == null)
 					{
 						// An '@name' step adds an empty attribute to the current node and makes
@@ -394,7 +405,7 @@ namespace Beldavia.Xml
 								string elementName = match.Groups[0].Value;
 
 								// Create an element named the same string as the first capture group.
-								node = doc.CreateElement(elementName);
+								node = doc.CreateElement(elementName, namespaceURI);
 
 								// Add the node to the parent.
 								parent.AppendChild(node);
