@@ -113,6 +113,26 @@ namespace Beldavia.Tests
 			Assert.Equal(new[] { 1, 7 }, original.Numbers);
 		}
 
+		private static IAssociatedMemberAccessor Associate(Type type, string memberName)
+		{
+			// The class is obsolete for compiled callers, so it is made by reflection.
+			return (IAssociatedMemberAccessor)Activator.CreateInstance(typeof(ReflectionUtil).Assembly.GetType("Beldavia.Reflection.AssociationMemberInfo"), type, memberName);
+		}
+
+		[Fact]
+		public void AssociationMemberInfoGetsAndSetsThroughItsGeneratedAccessor()
+		{
+			Derived derived = new Derived();
+			IAssociatedMemberAccessor hidden = Associate(typeof(Derived), "Hidden");
+			hidden.SetValue(derived, 5, null);
+			Assert.Equal(5, hidden.GetValue(derived, null));
+			Node node = new Node();
+			IAssociatedMemberAccessor letter = Associate(typeof(Node), "Letter");
+			letter.SetValue(node, 'x', null);
+			Assert.Equal('x', letter.GetValue(node, null));
+			Assert.Equal(3, Associate(typeof(string), "Length").GetValue("abc", null));
+		}
+
 		[Fact]
 		public void ReflectionUtilReachesMembersByName()
 		{

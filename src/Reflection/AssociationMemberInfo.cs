@@ -507,6 +507,14 @@ namespace Beldavia.Reflection
 		/// <returns></returns>
 		private IAssociatedMemberAccessor InstanceAccessor( )
 		{
+			// A property without a public getter and setter, or with index parameters, is left to
+			// reflection, as the generated code calls both without arguments.
+			if ( _propertyInfo != null && ( _propertyInfo.GetGetMethod() == null || _propertyInfo.GetSetMethod() == null
+				|| _propertyInfo.GetIndexParameters().Length > 0 ) )
+			{
+				return null;
+			}
+
 			// Create the assembly and get the instance of the access class.
 			Assembly assembly = EmitAssembly();
 			return assembly.CreateInstance( "Accessor" ) as IAssociatedMemberAccessor;
@@ -584,12 +592,8 @@ namespace Beldavia.Reflection
 				// Cast the object we got on the stack, can be boxed value type or object reference
 				getIl.Emit( OpCodes.Castclass, _propertyInfo.DeclaringType );
 					
-				// Load the second argument (1) on the stack, the array with the parameters
-				// Don't support 'Ldarg_2/Ldarg_3' using this version
-				getIl.Emit( OpCodes.Ldarg_2 );
-					
 				// Call the getter
-				getIl.EmitCall( OpCodes.Call, getter, null );	
+				getIl.EmitCall( OpCodes.Callvirt, getter, null );	
 					
 				// In case the getter returns a value type
 				if ( getter.ReturnType.IsValueType )
@@ -615,6 +619,12 @@ namespace Beldavia.Reflection
 					
 				// Load field
 				getIl.Emit( OpCodes.Ldfld, _fieldInfo );
+
+				// Box a value type to return it as object
+				if ( _fieldInfo.FieldType.IsValueType )
+				{
+					getIl.Emit( OpCodes.Box, _fieldInfo.FieldType );
+				}
 			}
 			else
 			{
@@ -689,17 +699,8 @@ namespace Beldavia.Reflection
 					setIl.Emit( OpCodes.Castclass, setParamType );						
 				}					
 					
-				// Load the third argument (3)  on the stack, that is the argument array
-				setIl.Emit( OpCodes.Ldarg_3 ); //for passing the parameter.
-					
 				// Call the setter!
 				setIl.EmitCall( OpCodes.Callvirt, setMethod, null );	//for calling the method.
-					
-				// Store in a local variable
-				setIl.Emit( OpCodes.Stloc_0 );
-					
-				// Needed to load local
-				setIl.Emit( OpCodes.Ldloc_0 );					
 			}
 			else if ( _fieldInfo != null )
 			{
