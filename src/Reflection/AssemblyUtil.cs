@@ -14,9 +14,8 @@ namespace Beldavia.Reflection
         /// <param name="path">The path to the assembly.</param>
         public static string GetVersionNumber(string path)
         {
-            // LoadFile needs an absolute path.
-            Assembly assembly = Assembly.LoadFile(path);
-            return assembly.GetName().Version.ToString();
+            // Only the assembly's name is read, so the file is neither loaded nor kept locked.
+            return AssemblyName.GetAssemblyName(path).Version.ToString();
         }
     }
 }

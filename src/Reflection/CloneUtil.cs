@@ -360,8 +360,8 @@ namespace Beldavia.Reflection
             {
                 return;
             }
-            FieldInfo[] fields = obj.GetType().GetFields(InstanceFields);
-            foreach (FieldInfo field in fields)
+            for (System.Type type = obj.GetType(); type != null; type = type.BaseType)
+            foreach (FieldInfo field in type.GetFields(InstanceFields | BindingFlags.DeclaredOnly))
             {
                 if (!typeof(ValueType).IsAssignableFrom(field.FieldType))
                 {

@@ -67,12 +67,14 @@ namespace Beldavia.Reflection
         public static string GetCalleeTypeMethodFullName()
         {
             System.Diagnostics.StackFrame frame = GetCalleeTypeFrame();
+            if (frame == null) return null;
             return GetMethodFullName(frame.GetMethod());
         }
 
         public static System.Type GetCalleeType()
         {
             System.Diagnostics.StackFrame frame = GetCalleeTypeFrame();
+            if (frame == null) return null;
             MethodBase method = frame.GetMethod();
             System.Type callee = method.ReflectedType;
             return callee;
@@ -341,7 +343,7 @@ namespace Beldavia.Reflection
 
             if (value == null)
             {
-                if (typeof(ValueType).IsAssignableFrom(fieldInfo.FieldType))
+                if (typeof(ValueType).IsAssignableFrom(fieldInfo.FieldType) && Nullable.GetUnderlyingType(fieldInfo.FieldType) == null)
                 {
                     throw new MemberReflectionException(instanceType, "Cant assign null to field " + name + " since it is a valueType.");
                 }

@@ -32,7 +32,7 @@ namespace Beldavia.Threading {
             get { return this.WorkerSupportsCancellation && _cancellationPending; }
         }
 
-        [DefaultValue(false)]
+        [DefaultValue(true)]
         public bool WorkerSupportsCancellation {
             get { return _workerSupportsCancellation; }
             set { _workerSupportsCancellation = value; }

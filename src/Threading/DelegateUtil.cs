@@ -115,7 +115,8 @@ namespace Beldavia.Threading
 			}
 			else
 			{
-				method = ReflectionCache.GetInstanceMethodInfo(type, methodName, types);
+				// Looked up on the instance's own type, so an override is called as a virtual call would.
+				method = ReflectionCache.GetInstanceMethodInfo(instance.GetType(), methodName, types);
 			}
 			if (method == null)
 				throw new TypeReflectionException(type, 
