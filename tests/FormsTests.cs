@@ -266,6 +266,7 @@ namespace Beldavia.Tests
 
 			BoundNullableComboBox combo = new BoundNullableComboBox();
 			combo.ValueMember = "id";
+			CurrencyManager rows;
 			using (Form form = Show(combo))
 			{
 				combo.DataSource = table;
@@ -278,6 +279,9 @@ namespace Beldavia.Tests
 				Assert.Equal(2, combo.SelectedValue);
 				combo.SelectedIndex = 0;
 				Assert.Equal(DBNull.Value, combo.SelectedValue);
+				rows = (CurrencyManager)form.BindingContext[table];
+				rows.Position = 1;
+				Assert.Equal(2, combo.SelectedValue);
 
 				BoundNullableComboBox customers = new BoundNullableComboBox();
 				form.Controls.Add(customers);
@@ -298,6 +302,9 @@ namespace Beldavia.Tests
 				Assert.Throws<ArrayTypeMismatchException>(() => mixed.Add(new Address()));
 
 			}
+			// A disposed combo leaves the process-wide cache of list managers.
+			Type managers = typeof(BoundNullableComboBox).GetNestedType("NullableCurrencyManager", BindingFlags.NonPublic);
+			Assert.False(((System.Collections.Hashtable)managers.GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).ContainsKey(rows));
 		}
 
 		[Fact]

@@ -398,7 +398,7 @@ namespace Beldavia.Windows.Forms
 						}
 					}
 
-					this.SelectedIndex = newSelectedIndex > -1 ? newSelectedIndex : selectedIndex;
+					this.SelectedIndex = newSelectedIndex > -1 ? newSelectedIndex : Math.Min(selectedIndex, this.Items.Count - 1);
 					this._itemsPopulated = true;
 				}			
 			} 
@@ -466,6 +466,11 @@ namespace Beldavia.Windows.Forms
 					}
 
 				}
+				else if( lookup != null )
+				{
+					// Already held, so the use GetManager counted again is given back
+					NullableCurrencyManager.DisposeManager(lookup);
+				}
 			
 				// we are setting a displayMember => we need a valid dataSource
 				if( _dataManager != null )
@@ -510,6 +515,23 @@ namespace Beldavia.Windows.Forms
 
 		private bool _updatingPosition = false;
 		private NullableCurrencyManager _dataManager;
+
+		protected override void Dispose(bool disposing)
+		{
+			// The managers are cached for the whole process, so they must let go of this control
+			if( disposing && _dataManager != null )
+			{
+				_dataManager.ItemChanged -= new ItemChangedEventHandler(DataManager_ItemChanged);
+				_dataManager.PositionChanged -= new System.EventHandler(DataManager_PositionChanged);
+				NullableCurrencyManager.DisposeManager(_dataManager);
+				_dataManager = null;
+			}
+			if( disposing && _dataSource is IComponent )
+			{
+				((IComponent)_dataSource).Disposed -= new EventHandler(this.DataSource_Disposed);
+			}
+			base.Dispose(disposing);
+		}
 
 		#region Event Handlers
 
@@ -576,7 +598,7 @@ namespace Beldavia.Windows.Forms
 						{
 							if( this.SelectionStart + this.SelectionLength <= this.Text.Length )
 							{
-								this.SelectionStart += this.SelectionLength + 1; 
+								this.SelectionStart += this.SelectionLength > 0 ? this.SelectionLength : 1; 
 								this.SelectionLength = 0;
 							}
 							e.Handled = true;
@@ -684,8 +706,10 @@ namespace Beldavia.Windows.Forms
 					int prevPosition = this.Position;
 					int prevManagerPosition = this.Manager.Position;
 
+					_settingPosition = true;
 					IsNull = value == 0;
 					Manager.Position = value-(IsNull ? 0 : 1);
+					_settingPosition = false;
 
 					if( prevManagerPosition == Manager.Position && prevPosition != this.Position )
 						this.manager_PositionChanged( this, EventArgs.Empty );
@@ -711,6 +735,7 @@ namespace Beldavia.Windows.Forms
 			public CurrencyManager Manager;
 			private int UsedCount;
 			private bool IsNull = true;
+			private bool _settingPosition;
 
 			private NullableCurrencyManager(CurrencyManager manager)
 			{
@@ -771,6 +796,9 @@ namespace Beldavia.Windows.Forms
 
 			private void manager_PositionChanged(object sender, EventArgs e)
 			{
+				// Moved by another control bound to the list: a row is current, not the null item
+				if( sender == Manager && !_settingPosition )
+					IsNull = false;
 				if(PositionChangedSomeEvent != null)
 				{
 					PositionChangedSomeEvent(this, e);

@@ -186,6 +186,7 @@ this.Style = System.Windows.Forms.ToolBarButtonStyle.DropDownButton;
 			g.DrawImage(ColorImage,0,0);
 			Brush b = new SolidBrush(SelectedColor);
 			g.FillRectangle(b,0,13,16,4);
+			b.Dispose();
 			g.Dispose();
 			this.EffectiveImage=ei;
 		}

@@ -25,6 +25,8 @@ namespace Beldavia.Windows.Forms
 			set
 			{
 				_color = value;
+				if (_brush != null)
+					_brush.Dispose();
 				_brush = null;
 			}
 		}

@@ -55,6 +55,8 @@ namespace Beldavia.Windows.Forms
 			}
 			set 
 			{
+				_enumType = null;
+				_defaultNullValue = null;
 				DataSource = value;
 			}
 		}

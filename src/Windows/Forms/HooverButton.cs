@@ -103,6 +103,7 @@ namespace Beldavia.Windows.Forms
 				float y = (Height - size.Height) / 2f;
 
 				e.Graphics.DrawString(subStr, Font, textBrush, x, y);
+				textBrush.Dispose();
 			}
 		}
 
