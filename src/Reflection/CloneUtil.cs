@@ -259,6 +259,15 @@ namespace Beldavia.Reflection
                             return false;
                         }
                     }
+                    else if (objectGraph[expectedValue] != actualValue)
+                    {
+                        // A shared object must be shared in actual too.
+                        if (callbackOnNotEquals != null)
+                        {
+                            callbackOnNotEquals(expectedValue, actualValue, path.Length > 0 ? path + "." + field.Name : field.Name);
+                        }
+                        return false;
+                    }
                 }
             }
             return true;

@@ -136,6 +136,7 @@ namespace Beldavia.Windows.Forms
 			set
 			{
 				_showAutoAutomaticSelector = value;
+				DoLayout();
 			}
 		}
 
@@ -202,7 +203,11 @@ namespace Beldavia.Windows.Forms
 			                         rows * 18 );
 
 			pa_well.Size = wellSize;
-			pa_well.Controls.Clear();
+			// The old buckets are released; the selection is found again among the new ones.
+			if ( _selectedButton is ColorPickerWellBucket )
+				_selectedButton = null;
+			while ( pa_well.Controls.Count > 0 )
+				pa_well.Controls[0].Dispose();
 			
 			// Set margin
 			int m = 4;
