@@ -1,10 +1,8 @@
 using System;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Resources;
 using System.Collections;
 using System.Threading;
-using System.Globalization;
 
 namespace Beldavia.Reflection
 {

@@ -90,7 +90,7 @@ namespace Beldavia.Reflection
 
             if (objectGraph.ContainsKey(clone) == false)
             {
-                dest = CloneUtil.CreateMemberwizeClone(clone);
+                dest = CloneUtil.CreateMemberwiseClone(clone);
                 CloneUtil.ClearAllReferenceValueFields(dest);
             }
             else
@@ -109,7 +109,7 @@ namespace Beldavia.Reflection
             // the lookup above only matters for reference types.
             if (destType.IsValueType)
             {
-                dest = CloneUtil.CreateMemberwizeClone(clone);
+                dest = CloneUtil.CreateMemberwiseClone(clone);
                 CloneUtil.ClearAllReferenceValueFields(dest);
             }
             else
@@ -126,7 +126,7 @@ namespace Beldavia.Reflection
                 // An array is merged item by item; one that changed its length is replaced.
                 if (((Array)dest).Length != cloneArray.Length)
                 {
-                    dest = CloneUtil.CreateMemberwizeClone(clone);
+                    dest = CloneUtil.CreateMemberwiseClone(clone);
                     objectGraph.Set(clone, dest, true);
                 }
                 MergeArray(cloneArray, (Array)dest, objectGraph);

@@ -69,7 +69,7 @@ namespace Beldavia.Reflection
             }
             else
             {
-                clone = CreateMemberwizeClone(source);
+                clone = CreateMemberwiseClone(source);
                 objectGraph.Add(source, clone);
                 for (; type != null; type = type.BaseType)
                 {
@@ -94,7 +94,7 @@ namespace Beldavia.Reflection
             return clone;
         }
 
-        internal static object CreateMemberwizeClone(object obj)
+        internal static object CreateMemberwiseClone(object obj)
         {
             if (obj == null)
             {

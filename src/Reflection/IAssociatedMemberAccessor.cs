@@ -1,7 +1,3 @@
-using System.Reflection.Emit;
-
-using Beldavia.Data;
-
 namespace Beldavia.Reflection{
 	public interface IAssociatedMemberAccessor{
 		object GetValue(object target, object[] index);

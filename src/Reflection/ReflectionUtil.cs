@@ -175,7 +175,7 @@ namespace Beldavia.Reflection
                 }
                 else 
                 {
-                    return (TAttribute)attributes[0];
+                    return attributes[0];
                 }
             }
 

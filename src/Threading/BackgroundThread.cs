@@ -1,11 +1,5 @@
 using System;
-using Beldavia.Reflection;
-using Beldavia.ComponentModel;
-using Beldavia.Properties;
-using System.Windows.Forms;
-using Beldavia.Data;
 
-using System.ComponentModel;
 namespace Beldavia.Threading
 {		
 	/// <summary>

@@ -314,18 +314,18 @@ namespace Beldavia.Threading {
                 _stepValue = (1.0 * step) / Max;
             }
 
-            public static LocalProgress GetLocalProgress(ref LocalProgress _progress) {
+            public static LocalProgress GetLocalProgress(ref LocalProgress progress) {
 
                 StackTrace st = new StackTrace();
                 StackFrame frame = st.GetFrame(2);
                 string callerName = frame.GetMethod().Name;
 
-                if (_progress == null) {
-                    _progress = new LocalProgress(null, callerName);
-                    return _progress;
+                if (progress == null) {
+                    progress = new LocalProgress(null, callerName);
+                    return progress;
                 }
 
-                return _progress.GetChildProgress(callerName);
+                return progress.GetChildProgress(callerName);
 
             }
 
@@ -337,12 +337,12 @@ namespace Beldavia.Threading {
 
             int CalculateProgress() {
 
-                double koeff = 1;
+                double factor = 1;
                 double progress = 0;
                 LocalProgress lp = this;
                 while (lp != null) {
 
-                    progress += koeff * lp.Current / lp.Max;
+                    progress += factor * lp.Current / lp.Max;
 
                     if (lp.Current >= lp.Max)
                         break;
@@ -350,7 +350,7 @@ namespace Beldavia.Threading {
                     if (lp.ChildProgress == null)
                         break;
 
-                    koeff *= lp.StepValue;
+                    factor *= lp.StepValue;
 
                     lp = lp.ChildProgress;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Reflection;
 using System.Reflection.Emit;
-using Beldavia.Properties;
 using Beldavia.Reflection;
 using System.Windows.Forms;
 
