@@ -4,8 +4,6 @@ using System.Data;
 
 using System.Data.SqlClient;
 
-using Beldavia;
-
 using Beldavia.Data;
 
 namespace Beldavia
@@ -24,8 +22,8 @@ namespace Beldavia
 
         private System.Collections.Specialized.NameValueCollection values;
 
-        private System.Collections.Hashtable _dBHash;
-        private System.Collections.Hashtable _iDHash;
+        private System.Collections.Hashtable _dbHash;
+        private System.Collections.Hashtable _idHash;
 
         private ConfigurationSetting[] _databaseSettings;
 
@@ -55,12 +53,12 @@ namespace Beldavia
         {
             get
             {
-                if (_dBHash == null)
+                if (_dbHash == null)
                 {
-                    _dBHash = new System.Collections.Hashtable();
+                    _dbHash = new System.Collections.Hashtable();
                 }
 
-                return _dBHash;
+                return _dbHash;
             }
         }
 
@@ -68,12 +66,12 @@ namespace Beldavia
         {
             get
             {
-                if (_iDHash == null)
+                if (_idHash == null)
                 {
-                    _iDHash = new System.Collections.Hashtable();
+                    _idHash = new System.Collections.Hashtable();
                 }
 
-                return _iDHash;
+                return _idHash;
             }
         }
 
@@ -224,8 +222,7 @@ namespace Beldavia
             }
             catch (Exception e)
             {
-                string message = e.Message;
-                throw new ApplicationException("Exception in ConfigurationSectionReader.UpdateDatabaseSetting: " + message, e);
+                throw new ApplicationException("Exception in ConfigurationSectionReader.UpdateDatabaseSetting: " + e.Message, e);
             }
             finally
             {
@@ -275,7 +272,7 @@ namespace Beldavia
 
         public short GetInt16(string key)
         {
-            return this.GetInt16(key, (short)0);
+            return this.GetInt16(key, 0);
         }
 
         public short GetInt16(string key, short defaultValue)
@@ -291,7 +288,7 @@ namespace Beldavia
     {
         #region Private fields
 
-        private int _iD;
+        private int _id;
 
         private string _name;
 
@@ -307,7 +304,7 @@ namespace Beldavia
 
         public int ID
         {
-            get { return _iD; }
+            get { return _id; }
         }
 
         public string Name
@@ -337,7 +334,7 @@ namespace Beldavia
 
         public ConfigurationSetting(int id, string name, string settingValue, int type, string description)
         {
-            this._iD = id;
+            this._id = id;
             this._name = name;
             this._value = settingValue;
             this._type = (SystemSettingTypes)type;

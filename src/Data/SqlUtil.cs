@@ -824,7 +824,7 @@ namespace Beldavia.Data
         /// <summary>Returns a NullableDateTime object containing the timestamp of the specified column.</summary>
         /// <param name="i">The result set column index of a Date object.</param>
         /// <returns>A NullablDateTime object representing the specified 
-        /// column.<seealso cref="Beldavia.Core.Common.NullableDateTime" /></returns>
+        /// column.<seealso cref="Beldavia.NullableDateTime" /></returns>
         public NullableDateTime GetNullableDateTime(int i)
         {
             if (IsDBNull(i)) { return new NullableDateTime(); }
@@ -833,7 +833,7 @@ namespace Beldavia.Data
         /// <summary>Returns a NullableDateTime object containing the timestamp of the specified column.</summary>
         /// <param name="columnName">The result set column name of a Date time object.</param>
         /// <returns>A NullablDateTime object representing the specified 
-        /// column.<seealso cref="Beldavia.Core.Common.NullableDateTime" /></returns>
+        /// column.<seealso cref="Beldavia.NullableDateTime" /></returns>
         public NullableDateTime GetNullableDateTime(string columnName)
         {
             int i = GetOrdinal(columnName);

@@ -9,11 +9,9 @@ namespace Beldavia.Xml
 
 		public int Compare(object date1, object date2)
 		{
-			int result;
 			DateTime dt1 = Convert.ToDateTime(date1);
 			DateTime dt2 = Convert.ToDateTime(date2);
-			result = DateTime.Compare(dt1, dt2);
-			return result;
+			return DateTime.Compare(dt1, dt2);
 		}
 
 		#endregion

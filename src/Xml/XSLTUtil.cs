@@ -234,7 +234,7 @@ namespace Beldavia.Xml
 				return ((DateTime) date).ToShortDateString();
 			else
 			{
-				string notParsed = "not parsed";;
+				string notParsed = "not parsed";
 				try
 				{
 					DateTime d = DateTime.Parse(date.ToString());

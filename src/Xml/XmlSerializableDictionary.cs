@@ -92,7 +92,7 @@ namespace Beldavia.Xml
 		public bool Contains( string key )
 		{
 			XMLSerializableDictionaryItem item = GetItem( key );
-			return item == null ? false : true;
+			return item != null;
 		}
 
 		private string GetInternalKey( string key )

@@ -69,7 +69,7 @@ namespace Beldavia.Xml
 			{
 				SortElement compareTo = compareToObj as SortElement;
 				if (compareTo != null)
-					return CompareTo((SortElement)compareTo);
+					return CompareTo(compareTo);
 				else
 					return 0;
 			}
@@ -182,7 +182,7 @@ namespace Beldavia.Xml
 			string val = GetAttributeValue(node, name);
 			// A missing or empty attribute yields defaultValue before any parsing; e.g. the value
 			// "12x" fails int.Parse, the exception is swallowed and defaultValue is returned.
-			if (val == null || (val != null && val.Length == 0))
+			if (val == null || val.Length == 0)
 				return defaultValue;
 			try
 			{
@@ -760,7 +760,7 @@ namespace Beldavia.Xml
 
 						// Inserted as a deep copy at the position given by _elementInsertPosition,
 						// with marker attributes stripped but value attributes kept.
-						CloneNode(dest, node, true, MergeNodeHelper.SystemAttributeNames, helper.ElementInsertPosition); ;
+						CloneNode(dest, node, true, MergeNodeHelper.SystemAttributeNames, helper.ElementInsertPosition);
 					}
 				}
 			}
@@ -826,7 +826,7 @@ namespace Beldavia.Xml
 		public static ElementInsertPosition ParseElementInsertPosition(string str)
 		{
 			// Null, or any text that StringUtil.EqualsIgnoreCase does not match to first or last,
-			// gives Last, so the result is never Unknown.
+			// gives Last, so the result is never NotParsed.
 			if (str != null)
 			{
 				if (StringUtil.EqualsIgnoreCase(str, "first"))

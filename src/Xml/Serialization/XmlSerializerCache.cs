@@ -1,7 +1,5 @@
 using System;
 using System.Collections;
-using Beldavia.Properties;
-using System.Security.Cryptography;
 
 namespace Beldavia.Xml.Serialization
 {
