@@ -1,13 +1,3 @@
-using System;
-using System.Windows.Forms;
-using System.Windows.Forms.Layout;
-
-using Beldavia.Collections;
-using Beldavia.Collections.Generic;
-using Beldavia.Collections.Specialized;
-using Beldavia.Reflection;
-using Beldavia.Data;
-
 namespace Beldavia{
 	#region Enum SystemSettingTypes
 	public enum SystemSettingTypes{		

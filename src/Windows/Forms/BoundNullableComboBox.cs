@@ -784,13 +784,13 @@ namespace Beldavia.Windows.Forms
 				return Manager.GetItemProperties();
 			}
 
-			private EventHandler PositionChangedSomeEvent;
+			private EventHandler _positionChanged;
 
 			private void manager_ItemChanged(object sender, ItemChangedEventArgs e)
 			{
-				if(ItemChangedSomeEvent != null)
+				if(_itemChanged != null)
 				{
-					ItemChangedSomeEvent(this, e);
+					_itemChanged(this, e);
 				}
 			}
 
@@ -799,56 +799,56 @@ namespace Beldavia.Windows.Forms
 				// Moved by another control bound to the list: a row is current, not the null item
 				if( sender == Manager && !_settingPosition )
 					IsNull = false;
-				if(PositionChangedSomeEvent != null)
+				if(_positionChanged != null)
 				{
-					PositionChangedSomeEvent(this, e);
+					_positionChanged(this, e);
 				}
 			}
 
 			private void manager_MetaDataChanged(object sender, EventArgs e)
 			{
-				if(MetaDataChangedSomeEvent != null)
+				if(_metaDataChanged != null)
 				{
-					MetaDataChangedSomeEvent(this, e);
+					_metaDataChanged(this, e);
 				}
 			}
 			public event EventHandler PositionChanged
 			{
 				add
 				{
-					PositionChangedSomeEvent = (EventHandler)MulticastDelegate.Combine(PositionChangedSomeEvent, value);
+					_positionChanged = (EventHandler)MulticastDelegate.Combine(_positionChanged, value);
 				}
 				remove
 				{
-					PositionChangedSomeEvent = (EventHandler)MulticastDelegate.Remove(PositionChangedSomeEvent, value);
+					_positionChanged = (EventHandler)MulticastDelegate.Remove(_positionChanged, value);
 				}
 			}
 
-			private ItemChangedEventHandler ItemChangedSomeEvent;
+			private ItemChangedEventHandler _itemChanged;
 
 			public event ItemChangedEventHandler ItemChanged
 			{
 				add
 				{
-					ItemChangedSomeEvent = (ItemChangedEventHandler)MulticastDelegate.Combine(ItemChangedSomeEvent, value);
+					_itemChanged = (ItemChangedEventHandler)MulticastDelegate.Combine(_itemChanged, value);
 				}
 				remove
 				{
-					ItemChangedSomeEvent = (ItemChangedEventHandler)MulticastDelegate.Remove(ItemChangedSomeEvent, value);
+					_itemChanged = (ItemChangedEventHandler)MulticastDelegate.Remove(_itemChanged, value);
 				}
 			}
 
-			private EventHandler MetaDataChangedSomeEvent;
+			private EventHandler _metaDataChanged;
 
 			public event EventHandler MetaDataChanged
 			{
 				add
 				{
-					MetaDataChangedSomeEvent = (EventHandler)MulticastDelegate.Combine(MetaDataChangedSomeEvent, value);
+					_metaDataChanged = (EventHandler)MulticastDelegate.Combine(_metaDataChanged, value);
 				}
 				remove
 				{
-					MetaDataChangedSomeEvent = (EventHandler)MulticastDelegate.Remove(MetaDataChangedSomeEvent, value);
+					_metaDataChanged = (EventHandler)MulticastDelegate.Remove(_metaDataChanged, value);
 				}
 			}
 		}

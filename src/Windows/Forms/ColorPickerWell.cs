@@ -199,8 +199,8 @@ namespace Beldavia.Windows.Forms
 
 
 			// Actual well dimension in pixels
-			Size wellSize = new Size(selectorsPerRow * 18, 
-			                         rows * 18 );
+			Size wellSize = new Size(selectorsPerRow * ColorPickerWellBucket.DefaultWidth, 
+			                         rows * ColorPickerWellBucket.DefaultWidth );
 
 			pa_well.Size = wellSize;
 			// The old buckets are released; the selection is found again among the new ones.
@@ -222,11 +222,11 @@ namespace Beldavia.Windows.Forms
 				b.Click +=new EventHandler(button_Click);
 				pa_well.Controls.Add( b );
 
-				x+=18;
+				x+=ColorPickerWellBucket.DefaultWidth;
 				if ( ((i+1) % NoOfCols) == 0 )
 				{
 					x = 0;
-					y += 18;
+					y += ColorPickerWellBucket.DefaultWidth;
 				}
 			}
 			

@@ -49,7 +49,7 @@ namespace Beldavia.Windows.Forms
 		protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)
 		{
 			base.OnPaint (e);
-			e.Graphics.DrawRectangle(Beldavia.Windows.Forms.ColorPickerWell.ColorPickBorderPen,3,3,DefaultBucketWidth-1,DefaultBucketWidth-1);
+			e.Graphics.DrawRectangle(Beldavia.Windows.Forms.ColorPickerWell.ColorPickBorderPen,PaddingWidth,PaddingWidth,DefaultBucketWidth-1,DefaultBucketWidth-1);
 			e.Graphics.FillRectangle(this.Brush,PaddingWidth+1,PaddingWidth+1,DefaultBucketWidth-2,DefaultBucketWidth-2);
 		}
 	}

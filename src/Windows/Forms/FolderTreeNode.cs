@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.IO;
-using Beldavia.Data;
 
 namespace Beldavia.Windows.Forms
 {

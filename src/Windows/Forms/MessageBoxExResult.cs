@@ -2,8 +2,6 @@
  * Names the possible outcomes of a message box as string constants, including Timeout, so results
  * can be compared as plain text.
  */
-using System.Windows.Forms;
-using System.Security.Permissions;
 
 namespace Beldavia.Windows.Forms
 {	

@@ -1,5 +1,3 @@
-using System.Windows.Forms;
-
 namespace Beldavia.Windows.Forms
 {
 	public enum TimeoutResult

@@ -3,7 +3,6 @@
  * editor and reused.
  */
 using System;
-using System.Data.Common;
 using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using System.ComponentModel;
