@@ -26,21 +26,21 @@ namespace Beldavia
             set { List[i] = value; }
         }
 
-        public int Add(int that)
+        public int Add(int value)
         {
-            return List.Add(that);
+            return List.Add(value);
         }
 
-        public void Remove(int that)
+        public void Remove(int value)
         {
-            List.Remove(that);
+            List.Remove(value);
         }
 
-        public int GetIndex(int that)
+        public int GetIndex(int value)
         {
             for (int index = 0; index < Count; index++)
             {
-                if (this[index] == that)
+                if (this[index] == value)
                 {
                     return index;
                 }
@@ -48,14 +48,14 @@ namespace Beldavia
             return -1;
         }
 
-        public void Insert(int index, int that)
+        public void Insert(int index, int value)
         {
-            List.Insert(index, that);
+            List.Insert(index, value);
         }
 
-        public bool Contains(int that)
+        public bool Contains(int value)
         {
-            return GetIndex(that) > -1;
+            return GetIndex(value) > -1;
         }
 
         public string ToString(string separator)

@@ -164,12 +164,12 @@ namespace Beldavia{
 		
 		[CLSCompliant(false)]
 		public static sbyte GetRandomSByte(sbyte maxValue){
-			return GetRandomSByte((sbyte)0,maxValue);
+			return GetRandomSByte(0,maxValue);
 		}  
 		
 		[CLSCompliant(false)]
 		public static sbyte GetRandomSByte(sbyte minValue, sbyte maxValue){
-			return (sbyte)r.Next((int)minValue,(int)maxValue);
+			return (sbyte)r.Next(minValue,maxValue);
 		}
 
 		public static Enum GetRandomEnum(Type type){
@@ -223,7 +223,7 @@ namespace Beldavia{
 		}
 		
 		public static Single GetRandomSingle(Single maxValue){
-			return (Single)(RandomUtil.r.NextDouble() * (Double)maxValue);
+			return (Single)(RandomUtil.r.NextDouble() * maxValue);
 		}
 
 		/// <summary>

@@ -262,7 +262,7 @@ namespace Beldavia
 		{
 			if (nestTokens != null && nestTokens.Length > 0)
 			{
-				int endTokenMathIndex;
+				int endTokenMatchIndex;
 				int nextIndex = 0;
 				while (true)
 				{
@@ -270,8 +270,8 @@ namespace Beldavia
 					int end = IndexOf(input, endToken, nextIndex, out endMatch, useRegExp);
 					int start = IndexOf(input, startToken, nextIndex, out startMatch, useRegExp);
 
-					endTokenMathIndex = (end < 0 || (start >= 0 && start < end)) ? start : end;
-					matchedEndToken = endTokenMathIndex == start ? startMatch : endMatch;
+					endTokenMatchIndex = (end < 0 || (start >= 0 && start < end)) ? start : end;
+					matchedEndToken = endTokenMatchIndex == start ? startMatch : endMatch;
 
 					if (optionalEndTokens != null)
 					{
@@ -280,49 +280,49 @@ namespace Beldavia
 							string optionalMatch;
 							int optionalIndex = IndexOf(input, optionalEndTokens[i], nextIndex, out optionalMatch, useRegExp);
 
-							if (endTokenMathIndex < 0 || (optionalIndex > -1 && optionalIndex < endTokenMathIndex))
+							if (endTokenMatchIndex < 0 || (optionalIndex > -1 && optionalIndex < endTokenMatchIndex))
 							{
-								endTokenMathIndex = optionalIndex;
+								endTokenMatchIndex = optionalIndex;
 								matchedEndToken = optionalMatch;
 							}
 						}
 					}
 
-					if (endTokenMathIndex == -1)
+					if (endTokenMatchIndex == -1)
 					{
 						matchedEndToken = "";
 						return input.Length;
 					}
 
-					int i2 = -1, index = -1;
-					string tmpStr = "";
+					int nestTokenIndex = -1, index = -1;
+					string nestStartMatch = "";
 
 					for (int i = 0; i < nestTokens.Length; i++)
 					{
 						string nestMatch;
 						int found = IndexOf(input, nestTokens[i].Key.ToString(),
-							nextIndex, endTokenMathIndex - nextIndex, out nestMatch, useRegExp);
+							nextIndex, endTokenMatchIndex - nextIndex, out nestMatch, useRegExp);
 						if (found != -1)
 						{
 							if (index == -1 || index > found)
 							{
 								index = found;
-								i2 = i;
-								tmpStr = nestMatch;
+								nestTokenIndex = i;
+								nestStartMatch = nestMatch;
 							}
 						}
 					}
 
-					if (i2 > -1)
+					if (nestTokenIndex > -1)
 					{
-						string internalStartToken = nestTokens[i2].Key.ToString();
-						string internalEndToken = nestTokens[i2].Value.ToString();
-						string input2 = input.Substring(index + tmpStr.Length);
+						string internalStartToken = nestTokens[nestTokenIndex].Key.ToString();
+						string internalEndToken = nestTokens[nestTokenIndex].Value.ToString();
+						string nestedInput = input.Substring(index + nestStartMatch.Length);
 
 						string innerEndToken;
-						nextIndex = FindMatchingToken(input2, internalStartToken, internalEndToken,
+						nextIndex = FindMatchingToken(nestedInput, internalStartToken, internalEndToken,
 							null, null, out innerEndToken, useRegExp);
-						nextIndex += innerEndToken.Length + index + tmpStr.Length;
+						nextIndex += innerEndToken.Length + index + nestStartMatch.Length;
 					}
 					else
 					{
@@ -330,7 +330,7 @@ namespace Beldavia
 					}
 				}
 
-				return endTokenMathIndex;
+				return endTokenMatchIndex;
 			}
 
 			int endSearchIndex = 0;

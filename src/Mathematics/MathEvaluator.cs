@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 
 namespace Beldavia.Mathematics
 {
@@ -8,7 +7,7 @@ namespace Beldavia.Mathematics
 	{
 		public static double EvaluateEquation(string eq)
 		{
-			ArrayList l = new ArrayList();
+			ArrayList terms = new ArrayList();
 
 			eq = eq.Replace(" ", "");
 			eq = eq.ToLower().Replace("true", "1");
@@ -51,10 +50,10 @@ namespace Beldavia.Mathematics
 				{
 					if (current.Length > 0)
 					{
-						l.Add(double.Parse(current));
+						terms.Add(double.Parse(current));
 					}
 					current = "";
-					l.Add(eq[i]);
+					terms.Add(eq[i]);
 				}
 				else
 				{
@@ -64,160 +63,160 @@ namespace Beldavia.Mathematics
 
 			if (current.Length > 0)
 			{
-				l.Add(double.Parse(current));
+				terms.Add(double.Parse(current));
 				current = "";
 			}
 
 			// verify valid equation syntax and fix all negative numbers
 			object lastOperator = null;
 
-			for (int i = 0; i < l.Count; i++)
+			for (int i = 0; i < terms.Count; i++)
 			{
-				if (l[i] is char)
+				if (terms[i] is char)
 				{
 					if (lastOperator != null || i == 0)
 					{
-						if (l.Count > i + 1)
+						if (terms.Count > i + 1)
 						{
 							// if the next item is a number and Operator is '-' treat it as a negative number
-							if (l[i + 1] is double)
+							if (terms[i + 1] is double)
 							{
-								if ((char)l[i] == '-')
+								if ((char)terms[i] == '-')
 								{
-									l[i + 1] = (double)l[i + 1] * -1;
-									l.RemoveAt(i);
+									terms[i + 1] = (double)terms[i + 1] * -1;
+									terms.RemoveAt(i);
 									lastOperator = null;
 								}
 								else
 								{
-									string doubleOperator = lastOperator + l[i].ToString();
+									string doubleOperator = lastOperator + terms[i].ToString();
 									switch (doubleOperator)
 									{
 										case "==":
 										case "<=":
 										case ">=":
 										case "!=":
-											l[i - 1] = doubleOperator;
-											l.RemoveAt(i);
+											terms[i - 1] = doubleOperator;
+											terms.RemoveAt(i);
 											lastOperator = null;
 											break;
 										default:
-											throw new ApplicationException("Can't have duplicate operators " + lastOperator + " " + l[i]);
+											throw new ApplicationException("Can't have duplicate operators " + lastOperator + " " + terms[i]);
 									}
 								}
 							}
 							else
 							{
-								throw new ApplicationException("Can't have triple operators " + lastOperator + " " + l[i] + " " + l[i + 1]);
+								throw new ApplicationException("Can't have triple operators " + lastOperator + " " + terms[i] + " " + terms[i + 1]);
 							}
 						}
 						else
 						{
 							// if we are at the end of the equation, then its invalid
-							throw new ApplicationException("Can't have duplicate operators at the end of the eq " + lastOperator + " " + l[i]);
+							throw new ApplicationException("Can't have duplicate operators at the end of the eq " + lastOperator + " " + terms[i]);
 						}
 					}
 					else
 					{
-						lastOperator = (char)l[i];
+						lastOperator = (char)terms[i];
 					}
 				}
-				else if (l[i] is double)
+				else if (terms[i] is double)
 				{
 					lastOperator = null;
 				}
 				else
 				{
-					throw new ApplicationException("equation can only contain operators and numbers " + l[i] + " " + l[i].GetType());
+					throw new ApplicationException("equation can only contain operators and numbers " + terms[i] + " " + terms[i].GetType());
 				}
 			}
 
 			// do multiplication and division first
-			for (int i = 1; i < l.Count; i += 2)
+			for (int i = 1; i < terms.Count; i += 2)
 			{
-				if (l[i].Equals('*'))
+				if (terms[i].Equals('*'))
 				{
-					l[i - 1] = (double)l[i - 1] * (double)l[i + 1];
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (double)terms[i - 1] * (double)terms[i + 1];
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals('/'))
+				else if (terms[i].Equals('/'))
 				{
-					l[i - 1] = (double)l[i - 1] / (double)l[i + 1];
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (double)terms[i - 1] / (double)terms[i + 1];
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
 			}
 
 			// then do addition and subtraction
-			for (int i = 1; i < l.Count; i += 2)
+			for (int i = 1; i < terms.Count; i += 2)
 			{
-				if (l[i].Equals('+'))
+				if (terms[i].Equals('+'))
 				{
-					l[i - 1] = (double)l[i - 1] + (double)l[i + 1];
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (double)terms[i - 1] + (double)terms[i + 1];
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals('-'))
+				else if (terms[i].Equals('-'))
 				{
-					l[i - 1] = (double)l[i - 1] - (double)l[i + 1];
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (double)terms[i - 1] - (double)terms[i + 1];
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
 			}
 
 			//then do Conditional operators
-			for (int i = 1; i < l.Count; i += 2)
+			for (int i = 1; i < terms.Count; i += 2)
 			{
-				if (l[i].Equals("=="))
+				if (terms[i].Equals("=="))
 				{
-					l[i - 1] = (((double)l[i - 1] == (double)l[i + 1]) ? 1d : 0d);
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (((double)terms[i - 1] == (double)terms[i + 1]) ? 1d : 0d);
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals("<="))
+				else if (terms[i].Equals("<="))
 				{
-					l[i - 1] = (((double)l[i - 1] <= (double)l[i + 1]) ? 1d : 0d);
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (((double)terms[i - 1] <= (double)terms[i + 1]) ? 1d : 0d);
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals(">="))
+				else if (terms[i].Equals(">="))
 				{
-					l[i - 1] = (((double)l[i - 1] >= (double)l[i + 1]) ? 1d : 0d);
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (((double)terms[i - 1] >= (double)terms[i + 1]) ? 1d : 0d);
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals("!="))
+				else if (terms[i].Equals("!="))
 				{
-					l[i - 1] = (((double)l[i - 1] == (double)l[i + 1]) ? 0d : 1d);
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (((double)terms[i - 1] == (double)terms[i + 1]) ? 0d : 1d);
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals('<'))
+				else if (terms[i].Equals('<'))
 				{
-					l[i - 1] = (((double)l[i - 1] < (double)l[i + 1]) ? 1d : 0d);
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (((double)terms[i - 1] < (double)terms[i + 1]) ? 1d : 0d);
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
-				else if (l[i].Equals('>'))
+				else if (terms[i].Equals('>'))
 				{
-					l[i - 1] = (((double)l[i - 1] > (double)l[i + 1]) ? 1d : 0d);
-					l.RemoveAt(i + 1);
-					l.RemoveAt(i);
+					terms[i - 1] = (((double)terms[i - 1] > (double)terms[i + 1]) ? 1d : 0d);
+					terms.RemoveAt(i + 1);
+					terms.RemoveAt(i);
 					i -= 2;
 				}
 			}
 
-			return (double)l[0];
+			return (double)terms[0];
 		}
 
 		public static bool IsOperator(char c)

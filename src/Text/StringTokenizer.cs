@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 
 namespace Beldavia.Text
 {
-#region Fields (2)
 
  
     /// <summary>
@@ -19,6 +18,8 @@ namespace Beldavia.Text
     /// </summary>
     public class TokenizerGroupToken : TokenizerToken
     {
+        #region Fields (2)
+
         private bool _treatDelimitersAsRegularExpressions; 
 
         internal static string[] DefaultDelimiters = new string[] { "," }; 
