@@ -1,9 +1,5 @@
 using System;
 
-
-using System.Text.RegularExpressions;
-
-
 namespace Beldavia.Text
 {
 	public class TokenizerGroupTokenList: TokenizerTokenList 
@@ -55,7 +51,7 @@ namespace Beldavia.Text
             }
 
             // Create and add an empty group token 
-            token = new TokenizerGroupToken(this._parent, index, 0, index, 0, groupingToken, this._parent.Source, (GroupCollection)null);
+            token = new TokenizerGroupToken(this._parent, index, 0, index, 0, groupingToken, this._parent.Source, null);
             base.Add(token);
 
             return token as TokenizerGroupToken;
@@ -244,7 +240,7 @@ namespace Beldavia.Text
             TokenizerGroupTokenList tokens = new TokenizerGroupTokenList(parent);
             foreach (TokenizerGroupToken token in this)
             {
-                tokens.Add(token.Clone(groupTokens) as TokenizerGroupToken);
+                tokens.Add(token.Clone(groupTokens));
             }
             return tokens;
         }

@@ -80,7 +80,7 @@ namespace Beldavia.Windows.Forms
 		/// <summary>
 		/// The available colours in the picker
 		/// </summary>
-		[DefaultValue((string)null)]
+		[DefaultValue(null)]
 		public Color[] AvailableColors
 		{
 			get	{ return _well==null? _availableColors: _well.AvailableColors;	}
